@@ -327,14 +327,14 @@ namespace DorteTor.Components.TextToImage
                             else
                             {
                                 // Fallback for untitled or unknown nodes: every parameter is
-                                // written to every input it loosely matches. One input can be
-                                // overwritten by several parameters, and the last one in parameter
-                                // order wins.
+                                // written to every literal input it loosely matches; links
+                                // [id, n] are left alone. One input can be overwritten by several
+                                // parameters, and the last one in parameter order wins.
                                 foreach (var param in parameters)
                                 {
                                     foreach (var input in dict.Keys.ToList())
                                     {
-                                        if (Match(param.Key, input))
+                                        if (Match(param.Key, input) && dict[input].ValueKind != JsonValueKind.Array)
                                         {
                                             dict[input] = param.Value;
                                             debug.Add($"{param.Key} → {input} ({title})");
