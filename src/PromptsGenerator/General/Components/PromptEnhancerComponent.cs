@@ -63,7 +63,7 @@ namespace DorteTor.PromptsGenerator.General.Components
 
                     case "Lighting":
                         // Ensure cinematic quality is associated with lighting
-                        if (!token.Value.Contains("cinematic") && !token.Value.Contains("volumetric"))
+                        if (!token.Value.Contains("cinematic", StringComparison.OrdinalIgnoreCase) && !token.Value.Contains("volumetric", StringComparison.OrdinalIgnoreCase))
                             token.Value += ", cinematic quality";
                         break;
 
