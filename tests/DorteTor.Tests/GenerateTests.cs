@@ -1,0 +1,71 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using DorteTor.Components.Generate;
+using Grasshopper.Kernel;
+using Xunit;
+
+namespace DorteTor.Tests
+{
+    /// <summary>
+    /// Generate Media against the ComfyUI stand-in.
+    /// </summary>
+    public class GenerateTests
+    {
+        private const string Graph = @"{
+  ""1"": {""class_type"": ""CheckpointLoaderSimple"", ""inputs"": {""ckpt_name"": ""sd15.safetensors""}},
+  ""2"": {""class_type"": ""CLIPTextEncode"", ""inputs"": {""text"": ""a house"", ""clip"": [""1"", 1]}},
+  ""3"": {""class_type"": ""EmptyLatentImage"", ""inputs"": {""width"": 320, ""height"": 192, ""batch_size"": 1}},
+  ""4"": {""class_type"": ""KSampler"", ""inputs"": {""seed"": 1, ""steps"": 20, ""cfg"": 7, ""sampler_name"": ""euler"", ""scheduler"": ""normal"", ""denoise"": 1,
+        ""model"": [""1"", 0], ""positive"": [""2"", 0], ""negative"": [""2"", 0], ""latent_image"": [""3"", 0]}},
+  ""5"": {""class_type"": ""VAEDecode"", ""inputs"": {""samples"": [""4"", 0], ""vae"": [""1"", 2]}},
+  ""6"": {""class_type"": ""SaveImage"", ""inputs"": {""filename_prefix"": ""test"", ""images"": [""5"", 0]}}
+}";
+
+        [Fact]
+        public void RunDownloadsTheImageAndRunFalseReplaysIt()
+        {
+            using var server = new ComfyServer();
+            var doc = new GH_Document();
+            var generate = doc.AddObject(new Generate());
+            doc.SetValue(generate, 0, server.Url);
+            doc.SetValue(generate, 1, Graph);
+            doc.NewSolution();
+            Assert.Equal("Ready", generate.Out<string>(0));
+
+            doc.SetValue(generate, 2, true);
+            Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
+            Assert.False(string.IsNullOrEmpty(generate.Out<string>(1)));
+            Assert.Equal(1.0, generate.Out<double>(4));
+            string media = Assert.Single(generate.Out(2)).ToString();
+            Assert.StartsWith(Path.GetTempPath(), media);
+            using (var image = new Bitmap(media))
+                Assert.Equal(new Size(320, 192), image.Size);
+            string log = generate.Out<string>(3);
+            Assert.Contains("Workflow queued with ID", log);
+            Assert.Contains("Execution completed successfully. Generated 1 images.", log);
+
+            doc.SetValue(generate, 2, false);
+            doc.NewSolution();
+            Assert.Equal("Completed", generate.Out<string>(0));
+            Assert.Equal(media, generate.Out<string>(2));
+        }
+
+        [Fact]
+        public void MissingInputImageEndsInTheServersError()
+        {
+            using var server = new ComfyServer();
+            var doc = new GH_Document();
+            var generate = doc.AddObject(new Generate());
+            string graph = Graph.Replace(@"""class_type"": ""EmptyLatentImage"", ""inputs"": {""width"": 320, ""height"": 192, ""batch_size"": 1}",
+                @"""class_type"": ""LoadImage"", ""inputs"": {""image"": ""nowhere.png""}");
+            doc.SetValue(generate, 0, server.Url);
+            doc.SetValue(generate, 1, graph);
+            doc.SetValue(generate, 2, true);
+            Assert.Equal("Error", TestHost.WaitForGenerate(doc, generate));
+            Assert.Contains("nowhere.png", generate.Out<string>(3));
+            Assert.Empty(generate.Out(2));
+        }
+    }
+}
