@@ -67,12 +67,15 @@ namespace DorteTor.Example
                 Rhino.RhinoApp.PumpUiQueue();
                 doc.NewSolution();
                 status = Value(generate, 0);
-                if (status == "Completed" || status == "Error" || status == "Timeout")
+                // An empty status means Generate was not solved: something upstream failed.
+                if (status == "" || status == "Completed" || status == "Error" || status == "Timeout")
                     break;
                 Thread.Sleep(100);
             }
 
             Console.WriteLine($"Status: {status}");
+            foreach (var obj in doc.Objects.Where(o => o.RuntimeMessages.Count > 0))
+                Console.WriteLine($"{obj.Name}: {string.Join("; ", obj.RuntimeMessages.Select(m => m.Text))}");
             foreach (var media in ((GH_Param)generate.Params.Output[2]).VolatileData)
                 Console.WriteLine($"Media: {media}");
             if (status != "Completed")
