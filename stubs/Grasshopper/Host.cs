@@ -174,11 +174,12 @@ namespace Grasshopper.Kernel
             return menu;
         }
 
-        /// <summary>Clicks the menu item with this text.</summary>
+        /// <summary>Clicks the enabled menu item with this text, in the menu or a submenu.</summary>
         public static void ClickMenuItem(GH_DocumentObject obj, string text)
         {
-            var item = BuildMenu(obj).Items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
-            item.PerformClick();
+            IEnumerable<ToolStripMenuItem> All(ToolStripItemCollection items)
+                => items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(All(i.DropDownItems)));
+            All(BuildMenu(obj).Items).First(i => i.Text == text && i.Enabled).PerformClick();
         }
 
         private void ExpireDownstream(GH_Component component)
