@@ -380,10 +380,10 @@ public class IT3DWorkflowEditor : GH_Component
                 }
 
                 // -------------------------
-                // Samplers
+                // Samplers (TripoSRSampler passes on to its own branch below)
                 // -------------------------
                 else if(
-                    classType.Contains("Sampler"))
+                    classType.Contains("Sampler") && classType!="TripoSRSampler")
                 {
                     // A title containing "refiner" marks this node as the second stage of a split
                     // sampling run.
