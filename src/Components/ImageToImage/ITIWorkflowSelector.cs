@@ -81,16 +81,38 @@ namespace DorteTor.Components.ImageToImage
                     (selectedWorkflow, LoadWorkflow("SDXL ControlNet with LoRA.json")),
                 "Render XL with CN" =>
                     (selectedWorkflow, LoadWorkflow("SDXL ControlNet without LoRA.json")),
+                "Render XL Simple with Union CN and LoRA" =>
+                    (selectedWorkflow, LoadWorkflow("SDXL Simple ControlNet with LoRA.json")),
+                "Render XL Simple with Union CN" =>
+                    (selectedWorkflow, LoadWorkflow("SDXL Simple ControlNet without LoRA.json")),
                 "Render Flux 1 Dev with CN and LoRA" =>
                     (selectedWorkflow, LoadWorkflow("Flux ControlNet with LoRA.json")),
                 "Render Flux 1 Dev with CN" =>
                     (selectedWorkflow, LoadWorkflow("Flux ControlNet without LoRA.json")),
                 "Render Flux Kontext" =>
                     (selectedWorkflow, LoadWorkflow("Flux Kontext.json")),
+                "Render Flux 2 Klein 4b Base" =>
+                    (selectedWorkflow, LoadWorkflow("image_flux2_klein_image_edit_4b_base.json")),
+                "Render Flux 2 Klein 4b Distilled" =>
+                    (selectedWorkflow, LoadWorkflow("image_flux2_klein_image_edit_4b_distilled.json")),
+                "Render Flux 2 Klein 9b Base" =>
+                    (selectedWorkflow, LoadWorkflow("image_flux2_klein_image_edit_9b_base.json")),
+                "Render Flux 2 Klein 9b Distilled" =>
+                    (selectedWorkflow, LoadWorkflow("image_flux2_klein_image_edit_9b_distilled.json")),
+                "Render Flux 2 Klein 9b kv" =>
+                    (selectedWorkflow, LoadWorkflow("image_flux2_klein_image_edit_9b_kv.json")),
                 "Render QwenImageEdit" =>
                     (selectedWorkflow, LoadWorkflow("02_qwen_Image_edit_subgraphed.json")),
                 "Render QwenImageEdit - Workflow 2" =>
                     (selectedWorkflow, LoadWorkflow("image_qwen_image_edit.json")),
+                "Render QwenImageEdit - Canny" =>
+                    (selectedWorkflow, LoadWorkflow("image_qwen_image_edit_canny.json")),
+                "Render QwenImageEdit - Canny - 4Steps LoRA" =>
+                    (selectedWorkflow, LoadWorkflow("image_qwen_image_edit_canny_4steps.json")),
+                "Render - ZImage CN Canny" =>
+                    (selectedWorkflow, LoadWorkflow("image_z_image_turbo_controlnet_canny.json")),
+                "Render - ZImage CN" =>
+                    (selectedWorkflow, LoadWorkflow("image_z_image_turbo_controlnet.json")),
                 "Render - IP Adapter" =>
                     (selectedWorkflow, LoadWorkflow("IPAdapter.json")),
                 _ => throw new ArgumentException("Unknown workflow: " + selectedWorkflow)
