@@ -1159,6 +1159,18 @@ namespace DorteTor.Components.ImageToImage
                             }
                         }
 
+                        if (classType == "JWImageResizeByLongerSide")
+                        {
+                            foreach (var kv in values)
+                            {
+                                if (IsAny(kv.Key, "resizelongerside"))
+                                {
+                                    current["size"] = kv.Value;
+                                    RecordChange(title, classType, "size", kv.Value);
+                                }
+                            }
+                        }
+
                         // ------------------------------------------------
                         // GENERIC INPUT MATCH
                         // ------------------------------------------------
