@@ -43,13 +43,6 @@ namespace DorteTor.Tests
             ["rembg_device"] = "RemBGSession+.device",
         };
 
-        /// <summary>
-        /// Clicks the enabled menu item of that text: the disabled group header "Hunyuan3D v2.1"
-        /// comes first, and TestHost's Click takes the first item of a text.
-        /// </summary>
-        private static void Pick(GH_Component selector, string entry)
-            => GH_Document.BuildMenu(selector).Items.OfType<System.Windows.Forms.ToolStripMenuItem>().First(i => i.Text == entry && i.Enabled).PerformClick();
-
         [Theory]
         [InlineData("Hunyuan3D v2.1", "CLIPVisionEncode,EmptyLatentHunyuan3Dv2,Hunyuan3Dv2Conditioning,ImageOnlyCheckpointLoader,KSampler,LoadImage,SaveGLB,VAEDecodeHunyuan3D,VoxelToMesh")]
         [InlineData("TripoSR Simple Workflow", "LoadImage,TripoSRModelLoader,TripoSRSampler,TripoSRViewer")]
@@ -58,7 +51,7 @@ namespace DorteTor.Tests
         {
             var doc = new GH_Document();
             var selector = doc.AddObject(new IT3DWorkflowSelector());
-            Pick(selector, entry);
+            selector.Click(entry);
             Assert.Empty(selector.Messages(GH_RuntimeMessageLevel.Error));
             Assert.Equal(entry, selector.Text("Workflow Name"));
             var nodes = TestHost.Nodes(selector.Text("Workflow JSON"));
@@ -92,7 +85,7 @@ namespace DorteTor.Tests
             var editor = doc.AddObject(new IT3DWorkflowEditor());
             doc.Wire(selector, 0, editor, 0);
             doc.Wire(parameters, 0, editor, 1);
-            Pick(selector, entry);
+            selector.Click(entry);
 
             Assert.True(editor.Out<bool>(2));
             var emitted = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(parameters.Out<string>(0));
@@ -126,7 +119,7 @@ namespace DorteTor.Tests
             doc.SetValue(generate, 0, server.Url);
             doc.SetValue(generate, 2, true);
             doc.Set(importer, "Import", true);
-            Pick(selector, entry);
+            selector.Click(entry);
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
             return (doc, generate, importer);
         }

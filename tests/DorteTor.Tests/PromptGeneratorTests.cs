@@ -113,8 +113,7 @@ namespace DorteTor.Tests
             Assert.Equal("Cinematic Architecture", preset.Out<string>(1));
             Assert.Equal(6, preset.Out(0).Count);
 
-            var video = GH_Document.BuildMenu(preset).Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Video");
-            video.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Slow Interior Reveal").PerformClick();
+            preset.Click("Slow Interior Reveal");
             Assert.Equal("Slow Interior Reveal", preset.Out<string>(1));
             Assert.Equal(8, preset.Out(0).Count);
             Assert.Equal(new[] { "CameraMotion:Cinematic Dolly", "CameraPath:Reveal Shot", "MotionIntensity:Very Slow Motion" },
