@@ -12,6 +12,9 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino;
 
+// Grasshopper solves on one UI thread, and the stand-in has one UI queue that every test pumps.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DorteTor.Tests
 {
     /// <summary>
