@@ -1,0 +1,95 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using DorteTor.Components.Generate;
+using DorteTor.Components.Upscaling;
+using Grasshopper.Kernel;
+using Xunit;
+
+namespace DorteTor.Tests
+{
+    /// <summary>
+    /// The upscaling selector's workflows, filled by their Params components through the editor,
+    /// and one run through Generate.
+    /// </summary>
+    public class UpscalingTests
+    {
+        [Theory]
+        [InlineData("Render Upscale", "render_upscale", "KSampler")]
+        [InlineData("Upscale ESRGAN", "esrgan_hiresfix", "KSampler")]
+        [InlineData("Just Upscale", "upscale", "ImageUpscaleWithModel")]
+        [InlineData("SEEDVR2 Simple", "seedvr2", "SeedVR2VideoUpscaler")]
+        [InlineData("SEEDVR2 4K", "seedvr2_4k", "SeedVR2VideoUpscaler")]
+        public void EachMenuEntryGivesItsWorkflowAndName(string entry, string prefix, string stage)
+        {
+            var doc = new GH_Document();
+            var selector = doc.AddObject(new UpscalingWorkflowSelector());
+            Assert.Contains(entry, selector.MenuTexts());
+            selector.Click(entry);
+            Assert.Empty(selector.Messages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(entry, selector.Text("Workflow Name"));
+            var nodes = TestHost.Nodes(selector.Text("Workflow JSON")).Values.ToList();
+            Assert.Equal(prefix, nodes.Single(n => n.GetProperty("class_type").GetString() == "SaveImage")
+                .GetProperty("inputs").GetProperty("filename_prefix").GetString());
+            Assert.Contains(nodes, n => n.GetProperty("class_type").GetString() == stage);
+        }
+
+        [Theory]
+        [InlineData("Just Upscale", typeof(SimpleUpscaleWorkflowParams), "Input Image", "in.png", "Output Path", "out")]
+        [InlineData("Render Upscale", typeof(HiresFixUpscaleWorkflowParams), "Positive Prompt", "pos", "Negative Prompt", "neg",
+            "Checkpoint", "ckpt.safetensors", "Input Image", "in.png", "Output Path", "out", "Seed", 77)]
+        [InlineData("Upscale ESRGAN", typeof(HiresFixUpscaleWorkflowParams), "Positive Prompt", "pos", "Negative Prompt", "neg",
+            "Checkpoint", "ckpt.safetensors", "Input Image", "in.png", "Output Path", "out", "Seed", 77)]
+        [InlineData("SEEDVR2 Simple", typeof(SeedVR2UpscaleWorkflowParams), "DiT Model", "dit.safetensors", "VAE Model", "vae.safetensors",
+            "Input Image", "in.png", "Output Path", "out", "Seed", 5)]
+        [InlineData("SEEDVR2 4K", typeof(SeedVR2UpscaleWorkflowParams), "DiT Model", "dit.safetensors", "VAE Model", "vae.safetensors",
+            "Input Image", "in.png", "Output Path", "out", "Seed", 5)]
+        public void ParamsLandEveryKeyAndKeepEveryLink(string entry, Type paramsType, params object[] inputs)
+        {
+            var doc = new GH_Document();
+            var selector = doc.AddObject(new UpscalingWorkflowSelector());
+            var prms = doc.AddObject((GH_Component)Activator.CreateInstance(paramsType));
+            var editor = doc.AddObject(new UpscalingWorkflowEditor());
+            for (int i = 0; i < inputs.Length; i += 2)
+                doc.Set(prms, (string)inputs[i], inputs[i + 1]);
+            doc.Wire(selector, 0, editor, 0);
+            doc.Wire(prms, 0, editor, 1);
+            selector.Click(entry);
+
+            Assert.True(editor.Out<bool>(2), editor.Text("Status"));
+            var emitted = TestHost.Nodes(prms.Out<string>(0));
+            var changed = editor.Out(4).Cast<string>().ToList();
+            Assert.Equal(emitted.Count, changed.Count);
+            Assert.All(emitted, kv => Assert.Contains(changed, c => c.EndsWith(" = " + kv.Value)));
+            Assert.Equal(TestHost.Links(selector.Text("Workflow JSON")), TestHost.Links(editor.Out<string>(0)));
+        }
+
+        [Fact]
+        public void JustUpscaleRunsFromAnInputPng()
+        {
+            using var server = new ComfyServer();
+            string png = TestHost.WritePng(TestHost.TempDir(), "input.png", 32, 24, Color.SteelBlue);
+            var doc = new GH_Document();
+            var selector = doc.AddObject(new UpscalingWorkflowSelector());
+            var prms = doc.AddObject(new SimpleUpscaleWorkflowParams());
+            var editor = doc.AddObject(new UpscalingWorkflowEditor());
+            var generate = doc.AddObject(new Generate());
+            doc.Set(prms, "Input Image", png);
+            doc.Set(prms, "Output Path", "just_upscale");
+            doc.Wire(selector, 0, editor, 0);
+            doc.Wire(prms, 0, editor, 1);
+            doc.Wire(editor, 0, generate, 1);
+            doc.SetValue(generate, 0, server.Url);
+            doc.SetValue(generate, 2, true);
+            selector.Click("Just Upscale");
+
+            Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
+            string media = Assert.Single(generate.Out(2).Cast<string>());
+            Assert.StartsWith("just_upscale", Path.GetFileName(media));
+            using var image = new Bitmap(media);
+            Assert.True(image.Width > 0);
+        }
+    }
+}
