@@ -137,11 +137,11 @@ namespace DorteTor.Components.Input
                     else
                     {
                         // Fallback for untitled or unrecognized nodes: every parameter is offered
-                        // to every input key, and several parameters matching one key overwrite it
-                        // in parameter order.
+                        // to every input key except links ([id, n]), which are left alone, and
+                        // several parameters matching one key overwrite it in parameter order.
                         foreach (var p in parameters)
                             foreach (var key in dict.Keys.ToList())
-                                if (Match(p.Key, key))
+                                if (Match(p.Key, key) && dict[key].ValueKind != JsonValueKind.Array)
                                 {
                                     dict[key] = p.Value;
                                     debug.Add($"{p.Key} → {key} ({title})");
