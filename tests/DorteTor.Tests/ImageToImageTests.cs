@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -103,7 +102,7 @@ namespace DorteTor.Tests
             else
             {
                 Assert.Equal("Error", status);
-                Assert.Contains("missing.png", log);
+                Assert.Contains("Invalid image file: " + input, log);
                 Assert.Empty(generate.Out(2));
             }
         }
