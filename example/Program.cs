@@ -58,6 +58,7 @@ namespace DorteTor.Example
             doc.SetValue(parameters, 0, prompt);
             doc.SetValue(generate, 0, serverUrl);
             doc.SetValue(generate, 2, true);
+            doc.NewSolution();
             Console.WriteLine($"Running {Value(selector, 1)} on {serverUrl}...");
 
             var watch = Stopwatch.StartNew();
