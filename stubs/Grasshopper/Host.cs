@@ -231,8 +231,6 @@ namespace Grasshopper.Kernel.Attributes
 
         protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            if (channel != GH_CanvasChannel.Objects)
-                return;
             using (var fill = new SolidBrush(Color.FromArgb(200, 200, 200)))
                 graphics.FillRectangle(fill, Bounds);
             graphics.DrawRectangle(Pens.Black, Rectangle.Round(Bounds));
@@ -244,14 +242,14 @@ namespace Grasshopper.Kernel.Attributes
 
 namespace Grasshopper.GUI.Canvas
 {
-    public enum GH_CanvasChannel { Wires, Objects, Overlay }
+    public enum GH_CanvasChannel { Objects }
 
     /// <summary>
     /// The drawing surface: here it renders one object onto a bitmap.
     /// </summary>
     public class GH_Canvas
     {
-        /// <summary>Host side: lays out the object's attributes and renders every channel onto a bitmap.</summary>
+        /// <summary>Host side: lays out the object's attributes and renders them onto a bitmap.</summary>
         public Bitmap Draw(GH_DocumentObject obj)
         {
             var attributes = obj.Attributes;
@@ -261,8 +259,7 @@ namespace Grasshopper.GUI.Canvas
             using (var graphics = Graphics.FromImage(bitmap))
             {
                 graphics.Clear(Color.White);
-                foreach (GH_CanvasChannel channel in Enum.GetValues(typeof(GH_CanvasChannel)))
-                    attributes.RenderToCanvas(this, graphics, channel);
+                attributes.RenderToCanvas(this, graphics, GH_CanvasChannel.Objects);
             }
             return bitmap;
         }

@@ -16,9 +16,9 @@ namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list }
     public enum GH_Exposure { primary, secondary, tertiary, quarternary, quinary }
-    public enum GH_RuntimeMessageLevel { Remark, Warning, Error }
-    public enum GH_GetterResult { success, cancel }
-    public enum GH_ParameterSide { Input, Output }
+    public enum GH_RuntimeMessageLevel { Warning, Error }
+    public enum GH_GetterResult { cancel }
+    public enum GH_ParameterSide { Input }
     public enum GH_LoadingInstruction { Proceed, Abort }
 
     /// <summary>
