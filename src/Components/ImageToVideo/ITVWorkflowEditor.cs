@@ -359,6 +359,8 @@ namespace DorteTor.Components.ImageToVideo
                             // read the unsuffixed keys.
                             string suffix =
                                 samplerNodes.IndexOf(id) == 1 ? "2" : "";
+                            // KSampler names its seed input "seed", KSamplerAdvanced "noise_seed".
+                            string seedInput = classType == "KSampler" ? "seed" : "noise_seed";
 
                             foreach (var p in uiValues)
                             {
@@ -366,16 +368,16 @@ namespace DorteTor.Components.ImageToVideo
 
                                 // The input must already exist on the node. These sampler fields
                                 // are never added to a node that lacks them.
-                                if (IsAny(nk, "seed" + suffix) && inputs.ContainsKey("noise_seed"))
+                                if (IsAny(nk, "seed" + suffix) && inputs.ContainsKey(seedInput))
                                 {
-                                    if (CanOverwrite(inputs["noise_seed"]))
+                                    if (CanOverwrite(inputs[seedInput]))
                                     {
-                                        inputs["noise_seed"] = p.Value;
-                                        Log(title, classType, "noise_seed", p.Value);
+                                        inputs[seedInput] = p.Value;
+                                        Log(title, classType, seedInput, p.Value);
                                     }
                                     else
                                     {
-                                        debug.Add($"SKIPPED {p.Key} → noise_seed ({title}) [link]");
+                                        debug.Add($"SKIPPED {p.Key} → {seedInput} ({title}) [link]");
                                     }
                                 }
 
@@ -612,10 +614,38 @@ namespace DorteTor.Components.ImageToVideo
                             {
                                 string nk = Normalize(p.Key);
 
-                                if (IsAny(nk, "checkpoint", "ckpt"))
+                                // audio_vae_model follows checkpoint in the params, so it wins
+                                // when both are given.
+                                if (IsAny(nk, "checkpoint", "ckpt", "audiovaemodel"))
                                 {
                                     inputs["ckpt_name"] = p.Value;
                                     Log(title, classType, "ckpt_name", p.Value);
+                                }
+                            }
+                            break;
+                        }
+
+                        case "ResizeImagesByLongerEdge":
+                        {
+                            foreach (var p in uiValues)
+                            {
+                                if (IsAny(Normalize(p.Key), "ltxresizelongeredge"))
+                                {
+                                    inputs["longer_edge"] = p.Value;
+                                    Log(title, classType, "longer_edge", p.Value);
+                                }
+                            }
+                            break;
+                        }
+
+                        case "KSamplerSelect":
+                        {
+                            foreach (var p in uiValues)
+                            {
+                                if (IsAny(Normalize(p.Key), "sampler"))
+                                {
+                                    inputs["sampler_name"] = p.Value;
+                                    Log(title, classType, "sampler_name", p.Value);
                                 }
                             }
                             break;
@@ -665,7 +695,7 @@ namespace DorteTor.Components.ImageToVideo
                                     Log(title, classType, "length", p.Value);
                                 }
 
-                                if (inputs.ContainsKey("strength") && IsAny(nk, "strength"))
+                                if (inputs.ContainsKey("strength") && IsAny(nk, "strength", "ltximgstrength"))
                                 {
                                     inputs["strength"] = p.Value;
                                     Log(title, classType, "strength", p.Value);
