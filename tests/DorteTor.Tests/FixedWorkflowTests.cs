@@ -94,10 +94,7 @@ namespace DorteTor.Tests
         {
             using var server = new ComfyServer();
             var (doc, loader) = Build(TestHost.WritePng(TestHost.TempDir(), "photo.png", 64, 48, Color.Olive));
-            var generate = doc.AddObject(new Generate());
-            doc.Wire(loader, 0, generate, 1);
-            doc.SetValue(generate, 0, server.Url);
-            doc.SetValue(generate, 2, true);
+            var generate = doc.AddGenerate(loader, server);
             doc.NewSolution();
 
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));

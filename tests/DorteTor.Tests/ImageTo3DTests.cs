@@ -83,8 +83,7 @@ namespace DorteTor.Tests
             }
             doc.Set(parameters, "Input Image", "front.png");
             var editor = doc.AddObject(new IT3DWorkflowEditor());
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(parameters, 0, editor, 1);
+            doc.WireEditor(selector, parameters, editor);
             selector.Click(entry);
 
             Assert.True(editor.Out<bool>(2));
@@ -110,14 +109,10 @@ namespace DorteTor.Tests
             TestHost.WritePng(server.InputDir, "front.png", 64, 64, Color.Orange);
             doc.Set(parameters, "Input Image", "front.png");
             var editor = doc.AddObject(new IT3DWorkflowEditor());
-            var generate = doc.AddObject(new Generate());
             var importer = doc.AddObject(new IT3DModelImporter());
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(parameters, 0, editor, 1);
-            doc.Wire(editor, 0, generate, 1);
+            doc.WireEditor(selector, parameters, editor);
+            var generate = doc.AddGenerate(editor, server);
             doc.Wire(generate, 2, importer, 0);
-            doc.SetValue(generate, 0, server.Url);
-            doc.SetValue(generate, 2, true);
             doc.Set(importer, "Import", true);
             selector.Click(entry);
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));

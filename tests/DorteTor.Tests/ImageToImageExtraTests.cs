@@ -54,8 +54,7 @@ namespace DorteTor.Tests
             var selector = doc.AddObject(new ITIWorkflowSelector());
             var parameters = doc.AddObject((GH_Component)Activator.CreateInstance(paramsType));
             var editor = doc.AddObject(new ITIWorkflowEditor());
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(parameters, 0, editor, 1);
+            doc.WireEditor(selector, parameters, editor);
             FillDistinct(doc, parameters, skip);
             doc.NewSolution();
             selector.Click(entry);
@@ -83,19 +82,14 @@ namespace DorteTor.Tests
             var selector = doc.AddObject(new ITIWorkflowSelector());
             var parameters = doc.AddObject(new SdxlWorkflowParamsSimple());
             var editor = doc.AddObject(new ITIWorkflowEditor());
-            var generate = doc.AddObject(new Generate());
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(parameters, 0, editor, 1);
-            doc.Wire(editor, 0, generate, 1);
+            doc.WireEditor(selector, parameters, editor);
+            var generate = doc.AddGenerate(editor, server);
             doc.Set(parameters, "Positive Prompt", "a timber pavilion at dusk");
             doc.Set(parameters, "Input Image", image);
             doc.Set(parameters, "LoRA", "detail.safetensors");
             doc.Set(parameters, "ControlNet Model", "union.safetensors");
             doc.Set(parameters, "Resize Longer Side", 512);
-            doc.SetValue(generate, 0, server.Url);
             selector.Click("Render XL Simple with Union CN and LoRA");
-            doc.SetValue(generate, 2, true);
-            doc.NewSolution();
 
             var resize = TestHost.Nodes(editor.Out<string>(0)).Values.Single(n => n.GetProperty("class_type").GetString() == "JWImageResizeByLongerSide");
             Assert.Equal(512, resize.GetProperty("inputs").GetProperty("size").GetInt32());

@@ -70,8 +70,7 @@ namespace DorteTor.Tests
             var generate = doc.AddObject(new Generate());
             doc.Wire(pre, 0, cn, 15);
             doc.Wire(union, 0, cn, 17);
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(cn, 0, editor, 1);
+            doc.WireEditor(selector, cn, editor);
             doc.Wire(editor, 0, generate, 1);
             doc.Set(cn, "Positive", "a timber pavilion");
             doc.Set(cn, "Negative", "blurry");
@@ -116,8 +115,7 @@ namespace DorteTor.Tests
             var ip = doc.AddObject(new IPAdapterWorkflowParams());
             var editor = doc.AddObject(new ITIWorkflowEditor());
             doc.Wire(presets, 0, ip, 11);
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(ip, 0, editor, 1);
+            doc.WireEditor(selector, ip, editor);
             doc.Set(ip, "Positive", "a courtyard");
             doc.Set(ip, "Negative", "text");
             doc.Set(ip, "Img1", "/renders/massing.png");

@@ -132,8 +132,7 @@ namespace DorteTor.Tests
             doc.AddObject(prm);
             foreach (var i in inputs)
                 doc.Set(prm, i.Key, i.Value);
-            doc.Wire(sel, 0, editor, 0);
-            doc.Wire(prm, 0, editor, 1);
+            doc.WireEditor(sel, prm, editor);
             sel.Click(entry);
 
             Assert.True(editor.Out<bool>(2), editor.Text("Status"));
@@ -162,17 +161,13 @@ namespace DorteTor.Tests
             var sel = doc.AddObject(new ITVWorkflowSelector());
             var prm = doc.AddObject(new WanITV5BWorkflowParams());
             var editor = doc.AddObject(new ITVWorkflowEditor());
-            var generate = doc.AddObject(new Generate());
             doc.Set(prm, "Pos", "a boat drifts");
             doc.Set(prm, "Img", "start.png");
             doc.Set(prm, "Out", "video/itv_test");
             doc.Set(prm, "W", 320);
             doc.Set(prm, "H", 192);
-            doc.Wire(sel, 0, editor, 0);
-            doc.Wire(prm, 0, editor, 1);
-            doc.Wire(editor, 0, generate, 1);
-            doc.SetValue(generate, 0, server.Url);
-            doc.SetValue(generate, 2, true);
+            doc.WireEditor(sel, prm, editor);
+            var generate = doc.AddGenerate(editor, server);
             sel.Click("Wan 2.2 ITV 5B");
 
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));

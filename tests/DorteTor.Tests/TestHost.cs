@@ -66,6 +66,23 @@ namespace DorteTor.Tests
             doc.SetValue(component, index, values);
         }
 
+        /// <summary>Wires a workflow selector and a Params component into a workflow editor.</summary>
+        public static void WireEditor(this GH_Document doc, GH_Component selector, GH_Component parameters, GH_Component editor)
+        {
+            doc.Wire(selector, 0, editor, 0);
+            doc.Wire(parameters, 0, editor, 1);
+        }
+
+        /// <summary>Adds Generate Media on a workflow output, pointed at the server with Run true.</summary>
+        public static GH_Component AddGenerate(this GH_Document doc, GH_Component workflow, ComfyServer server)
+        {
+            var generate = doc.AddObject(new DorteTor.Components.Generate.Generate());
+            doc.Wire(workflow, 0, generate, 1);
+            doc.SetValue(generate, 0, server.Url);
+            doc.SetValue(generate, 2, true);
+            return generate;
+        }
+
         /// <summary>
         /// Pumps the UI queue, solving what it expires, until Generate's status is terminal.
         /// </summary>

@@ -36,8 +36,7 @@ namespace DorteTor.Tests
             var selector = doc.AddObject(new TTIWorkflowSelector());
             var pars = doc.AddObject((GH_Component)Activator.CreateInstance(paramsType));
             var editor = doc.AddObject(new TTIWorkflowEditor());
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(pars, 0, editor, 1);
+            doc.WireEditor(selector, pars, editor);
             for (int i = 0; i < pars.Params.Input.Count; i++)
             {
                 var type = ((GH_Param)pars.Params.Input[i]).DataType;
@@ -90,16 +89,12 @@ namespace DorteTor.Tests
             var selector = doc.AddObject(new TTIWorkflowSelector());
             var pars = doc.AddObject(new SD15TTIWorkflowParams());
             var editor = doc.AddObject(new TTIWorkflowEditor());
-            var generate = doc.AddObject(new Generate());
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(pars, 0, editor, 1);
-            doc.Wire(editor, 0, generate, 1);
+            doc.WireEditor(selector, pars, editor);
+            var generate = doc.AddGenerate(editor, server);
             doc.Set(pars, "Positive Prompt", "a red brick house");
             doc.Set(pars, "Negative Prompt", "blurry");
             doc.Set(pars, "Width", 320);
             doc.Set(pars, "Height", 192);
-            doc.SetValue(generate, 0, server.Url);
-            doc.SetValue(generate, 2, true);
             selector.Click("SD 1.5 TTI");
 
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));

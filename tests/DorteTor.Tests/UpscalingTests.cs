@@ -54,8 +54,7 @@ namespace DorteTor.Tests
             var editor = doc.AddObject(new UpscalingWorkflowEditor());
             for (int i = 0; i < inputs.Length; i += 2)
                 doc.Set(prms, (string)inputs[i], inputs[i + 1]);
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(prms, 0, editor, 1);
+            doc.WireEditor(selector, prms, editor);
             selector.Click(entry);
 
             Assert.True(editor.Out<bool>(2), editor.Text("Status"));
@@ -75,14 +74,10 @@ namespace DorteTor.Tests
             var selector = doc.AddObject(new UpscalingWorkflowSelector());
             var prms = doc.AddObject(new SimpleUpscaleWorkflowParams());
             var editor = doc.AddObject(new UpscalingWorkflowEditor());
-            var generate = doc.AddObject(new Generate());
             doc.Set(prms, "Input Image", png);
             doc.Set(prms, "Output Path", "just_upscale");
-            doc.Wire(selector, 0, editor, 0);
-            doc.Wire(prms, 0, editor, 1);
-            doc.Wire(editor, 0, generate, 1);
-            doc.SetValue(generate, 0, server.Url);
-            doc.SetValue(generate, 2, true);
+            doc.WireEditor(selector, prms, editor);
+            var generate = doc.AddGenerate(editor, server);
             selector.Click("Just Upscale");
 
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
