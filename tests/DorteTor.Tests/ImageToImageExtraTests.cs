@@ -16,26 +16,6 @@ namespace DorteTor.Tests
     /// </summary>
     public class ImageToImageExtraTests
     {
-        /// <summary>
-        /// Fills every input of a Params component with a value of its default's type that no other
-        /// input shares, leaving out the one named input.
-        /// </summary>
-        private static void FillDistinct(GH_Document doc, GH_Component component, string skip)
-        {
-            for (int i = 0; i < component.Params.Input.Count; i++)
-            {
-                var param = (GH_Param)component.Params.Input[i];
-                object value = param.PersistentData.FirstOrDefault() switch
-                {
-                    int _ => 100 + i,
-                    double _ => (10 + i) / 100.0,
-                    bool _ => true,
-                    _ => param.Name == skip ? null : $"{param.NickName}-{i}",
-                };
-                doc.SetValue(component, i, value);
-            }
-        }
-
         [Theory]
         [InlineData("Render XL Simple with Union CN and LoRA", "SDXL Simple ControlNet with LoRA.json", typeof(SdxlWorkflowParamsSimple), "")]
         [InlineData("Render XL Simple with Union CN", "SDXL Simple ControlNet without LoRA.json", typeof(SdxlWorkflowParamsSimple), "LoRA")]
@@ -55,22 +35,18 @@ namespace DorteTor.Tests
             var parameters = doc.AddObject((GH_Component)Activator.CreateInstance(paramsType));
             var editor = doc.AddObject(new ITIWorkflowEditor());
             doc.WireEditor(selector, parameters, editor);
-            FillDistinct(doc, parameters, skip);
+            doc.FillDistinct(parameters, skip);
             doc.NewSolution();
             selector.Click(entry);
 
             Assert.Empty(selector.Messages(GH_RuntimeMessageLevel.Error));
             Assert.Equal(entry, selector.Text("Workflow Name"));
-            using (var stream = typeof(ITIWorkflowSelector).Assembly.GetManifestResourceStream("DorteTor.Versions.V2.Workflows.ITI." + file))
-            using (var reader = new StreamReader(stream))
-                Assert.Equal(reader.ReadToEnd(), selector.Text("Workflow JSON"));
+            Assert.Equal(TestHost.Workflow("ITI", file), selector.Text("Workflow JSON"));
 
             Assert.True(editor.Out<bool>(2), editor.Out<string>(3));
-            var changed = editor.Out(4).Cast<string>().ToList();
-            var emitted = TestHost.Nodes(parameters.Out<string>(0));
             if (paramsType == typeof(SdxlWorkflowParamsSimple))
-                Assert.Contains("resize_longer_side", emitted.Keys);
-            Assert.All(emitted, kv => Assert.Contains(changed, c => c.EndsWith(" = " + kv.Value)));
+                Assert.Contains("resize_longer_side", TestHost.Nodes(parameters.Out<string>(0)).Keys);
+            Assert.Empty(TestHost.KeysNotChanged(parameters, editor));
         }
 
         [Fact]

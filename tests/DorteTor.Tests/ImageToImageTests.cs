@@ -18,9 +18,6 @@ namespace DorteTor.Tests
     /// </summary>
     public class ImageToImageTests
     {
-        private static string WorkflowFile(string file) => File.ReadAllText(Path.Combine(
-            AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "src", "Versions", "V2", "Workflows", "ITI", file));
-
         private static JsonElement Node(string json, string classType, int ordinal = 0)
             => TestHost.Nodes(json).Where(n => n.Value.GetProperty("class_type").GetString() == classType)
                 .OrderBy(n => int.Parse(n.Key)).ElementAt(ordinal).Value.GetProperty("inputs");
@@ -46,7 +43,7 @@ namespace DorteTor.Tests
             selector.Click(entry);
 
             string json = selector.Out<string>(0);
-            Assert.Equal(WorkflowFile(file), json);
+            Assert.Equal(TestHost.Workflow("ITI", file), json);
             Assert.Equal(entry, selector.Out<string>(1));
             var nodes = TestHost.Nodes(json);
             Assert.All(TestHost.Links(json), l => Assert.Contains(l.Split('>')[1].Split(':')[0], nodes.Keys));
@@ -156,19 +153,12 @@ namespace DorteTor.Tests
             var parameters = doc.AddObject((GH_Component)Activator.CreateInstance(paramsType));
             var editor = doc.AddObject(new ITIWorkflowEditor());
             doc.Wire(parameters, 0, editor, 1);
-            doc.SetValue(editor, 0, WorkflowFile(file));
-            for (int i = 0; i < parameters.Params.Input.Count; i++)
-            {
-                var type = ((GH_Param)parameters.Params.Input[i]).DataType;
-                doc.SetValue(parameters, i, type == typeof(string) ? "v" + i : type == typeof(bool) ? true : type == typeof(int) ? 100 + i : (object)(100.5 + i));
-            }
+            doc.SetValue(editor, 0, TestHost.Workflow("ITI", file));
+            doc.FillDistinct(parameters);
             doc.NewSolution();
 
-            var emitted = TestHost.Nodes(parameters.Out<string>(0));
-            var changed = editor.Out(4).Cast<string>().ToList();
             Assert.True(editor.Out<bool>(2));
-            var missing = emitted.Where(kv => !changed.Any(c => c.EndsWith(" = " + kv.Value))).Select(kv => kv.Key);
-            Assert.Equal(unused.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(k => k), missing.OrderBy(k => k));
+            Assert.Equal(unused.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(k => k), TestHost.KeysNotChanged(parameters, editor).OrderBy(k => k));
         }
     }
 }

@@ -73,6 +73,37 @@ namespace DorteTor.Tests
             doc.Wire(parameters, 0, editor, 1);
         }
 
+        /// <summary>
+        /// Gives every input of a Params component but the one named a value of its type that no
+        /// other input shares.
+        /// </summary>
+        public static void FillDistinct(this GH_Document doc, GH_Component parameters, string skip = "")
+        {
+            for (int i = 0; i < parameters.Params.Input.Count; i++)
+            {
+                var param = (GH_Param)parameters.Params.Input[i];
+                if (param.Name == skip)
+                    continue;
+                doc.SetValue(parameters, i, param.DataType == typeof(int) ? 100 + i : param.DataType == typeof(double) ? i + 0.25
+                    : param.DataType == typeof(bool) ? true : (object)$"{param.NickName}-{i}");
+            }
+        }
+
+        /// <summary>The keys a Params component emitted whose value shows nowhere in the editor's Changed output.</summary>
+        public static List<string> KeysNotChanged(GH_Component parameters, GH_Component editor)
+        {
+            var changed = editor.Out(4).Cast<string>().ToList();
+            return Nodes(parameters.Out<string>(0)).Where(kv => !changed.Any(c => c.EndsWith(" = " + kv.Value))).Select(kv => kv.Key).ToList();
+        }
+
+        /// <summary>A workflow file as embedded in DorteTor.dll, e.g. Workflow("TTI", "SD15_TTI.json").</summary>
+        public static string Workflow(string family, string file)
+        {
+            using (var stream = typeof(DorteTorInfo).Assembly.GetManifestResourceStream($"DorteTor.Versions.V2.Workflows.{family}.{file}"))
+            using (var reader = new StreamReader(stream))
+                return reader.ReadToEnd();
+        }
+
         /// <summary>Adds Generate Media on a workflow output, pointed at the server with Run true.</summary>
         public static GH_Component AddGenerate(this GH_Document doc, GH_Component workflow, ComfyServer server)
         {

@@ -37,25 +37,16 @@ namespace DorteTor.Tests
             var pars = doc.AddObject((GH_Component)Activator.CreateInstance(paramsType));
             var editor = doc.AddObject(new TTIWorkflowEditor());
             doc.WireEditor(selector, pars, editor);
-            for (int i = 0; i < pars.Params.Input.Count; i++)
-            {
-                var type = ((GH_Param)pars.Params.Input[i]).DataType;
-                if (pars.Params.Input[i].Name != unset)
-                    doc.SetValue(pars, i, type == typeof(int) ? 64 + 8 * i : type == typeof(double) ? i + 0.25 : (object)$"value {i}");
-            }
+            doc.FillDistinct(pars, unset);
 
             selector.Click(entry);
 
             string json = selector.Text("Workflow JSON");
-            using (var stream = typeof(TTIWorkflowSelector).Assembly.GetManifestResourceStream("DorteTor.Versions.V2.Workflows.TTI." + file))
-                Assert.Equal(new StreamReader(stream).ReadToEnd(), json);
+            Assert.Equal(TestHost.Workflow("TTI", file), json);
             Assert.Equal(entry, selector.Text("Workflow Name"));
 
             Assert.True(editor.Out<bool>(2), editor.Out<string>(3));
-            var changed = editor.Out(4).Cast<string>().ToList();
-            var missing = TestHost.Nodes(pars.Out<string>(0))
-                .Where(p => !changed.Any(c => c.EndsWith(" = " + p.Value))).Select(p => p.Key);
-            Assert.Empty(missing);
+            Assert.Empty(TestHost.KeysNotChanged(pars, editor));
             Assert.Equal(TestHost.Links(json), TestHost.Links(editor.Out<string>(0)));
         }
 

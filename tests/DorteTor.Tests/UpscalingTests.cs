@@ -58,10 +58,8 @@ namespace DorteTor.Tests
             selector.Click(entry);
 
             Assert.True(editor.Out<bool>(2), editor.Text("Status"));
-            var emitted = TestHost.Nodes(prms.Out<string>(0));
-            var changed = editor.Out(4).Cast<string>().ToList();
-            Assert.Equal(emitted.Count, changed.Count);
-            Assert.All(emitted, kv => Assert.Contains(changed, c => c.EndsWith(" = " + kv.Value)));
+            Assert.Equal(TestHost.Nodes(prms.Out<string>(0)).Count, editor.Out(4).Count);
+            Assert.Empty(TestHost.KeysNotChanged(prms, editor));
             Assert.Equal(TestHost.Links(selector.Text("Workflow JSON")), TestHost.Links(editor.Out<string>(0)));
         }
 
