@@ -202,7 +202,6 @@ namespace Grasshopper.Kernel.Attributes
     public interface IGH_Attributes
     {
         RectangleF Bounds { get; set; }
-        PointF Pivot { get; set; }
         /// <summary>Host side: computes Bounds.</summary>
         void PerformLayout();
         /// <summary>Host side: draws one channel.</summary>
@@ -218,7 +217,6 @@ namespace Grasshopper.Kernel.Attributes
 
         public GH_DocumentObject Owner { get; }
         public RectangleF Bounds { get; set; }
-        public PointF Pivot { get; set; } = new PointF(10, 10);
 
         public void PerformLayout() => Layout();
         public void RenderToCanvas(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel) => Render(canvas, graphics, channel);
@@ -226,7 +224,7 @@ namespace Grasshopper.Kernel.Attributes
         protected virtual void Layout()
         {
             int rows = Owner is GH_Component c ? Math.Max(Math.Max(c.Params.Input.Count, c.Params.Output.Count), 1) : 1;
-            Bounds = new RectangleF(Pivot.X, Pivot.Y, 220, 20 * rows + 10);
+            Bounds = new RectangleF(10, 10, 220, 20 * rows + 10);
         }
 
         protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)

@@ -118,10 +118,8 @@ namespace Grasshopper.Kernel
                 Document?.Expire(this);
         }
 
-        public virtual void OnDisplayExpired(bool redraw) => DisplayExpiredCount++;
-
-        /// <summary>Host side: how often the object asked for a redraw.</summary>
-        public int DisplayExpiredCount { get; private set; }
+        /// <summary>The canvas draws on request (GH_Canvas.Draw), so there is nothing to redraw here.</summary>
+        public virtual void OnDisplayExpired(bool redraw) { }
     }
 
     public interface IGH_Param

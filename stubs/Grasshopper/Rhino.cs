@@ -101,10 +101,8 @@ namespace Rhino
         private readonly List<RhinoView> views = new[] { "Perspective", "Top", "Front", "Right" }
             .Select(name => new RhinoView(name)).ToList();
 
-        /// <summary>Host side: how often the views were redrawn.</summary>
-        public int RedrawCount { get; private set; }
-
-        public void Redraw() => RedrawCount++;
+        /// <summary>Views are captured on request (CaptureToBitmap), so there is nothing to redraw here.</summary>
+        public void Redraw() { }
 
         public IEnumerator<RhinoView> GetEnumerator() => views.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
