@@ -15,12 +15,12 @@ namespace DorteTor.Tests
     /// </summary>
     public class FixedWorkflowTests
     {
-        /// <summary>A titled SD 1.5 graph with one ControlNet, in API format.</summary>
+        /// <summary>A titled SD 1.5 graph with one LoRA and one ControlNet, in API format.</summary>
         private const string Sd15 = """
             {
               "1": {"class_type": "CheckpointLoaderSimple", "inputs": {"ckpt_name": "v1-5-pruned-emaonly.safetensors"}, "_meta": {"title": "Load Checkpoint"}},
-              "2": {"class_type": "CLIPTextEncode", "inputs": {"text": "a house", "clip": ["1", 1]}, "_meta": {"title": "Positive Prompt"}},
-              "3": {"class_type": "CLIPTextEncode", "inputs": {"text": "blurry", "clip": ["1", 1]}, "_meta": {"title": "Negative Prompt"}},
+              "2": {"class_type": "CLIPTextEncode", "inputs": {"text": "a house", "clip": ["12", 1]}, "_meta": {"title": "Positive Prompt"}},
+              "3": {"class_type": "CLIPTextEncode", "inputs": {"text": "blurry", "clip": ["12", 1]}, "_meta": {"title": "Negative Prompt"}},
               "4": {"class_type": "LoadImage", "inputs": {"image": "example.png"}, "_meta": {"title": "Load Image"}},
               "5": {"class_type": "AIO_Preprocessor", "inputs": {"preprocessor": "CannyEdgePreprocessor", "resolution": 512, "image": ["4", 0]}, "_meta": {"title": "AIO Aux Preprocessor"}},
               "6": {"class_type": "ControlNetLoader", "inputs": {"control_net_name": "control_v11p_sd15_canny.pth"}, "_meta": {"title": "Load ControlNet Model"}},
@@ -28,9 +28,11 @@ namespace DorteTor.Tests
                     "positive": ["2", 0], "negative": ["3", 0], "control_net": ["6", 0], "image": ["5", 0]}, "_meta": {"title": "Apply ControlNet"}},
               "8": {"class_type": "EmptyLatentImage", "inputs": {"width": 512, "height": 512, "batch_size": 1}, "_meta": {"title": "Empty Latent Image"}},
               "9": {"class_type": "KSampler", "inputs": {"seed": 0, "steps": 20, "cfg": 7.0, "sampler_name": "euler", "scheduler": "normal", "denoise": 1.0,
-                    "model": ["1", 0], "positive": ["7", 0], "negative": ["7", 1], "latent_image": ["8", 0]}, "_meta": {"title": "KSampler"}},
+                    "model": ["12", 0], "positive": ["7", 0], "negative": ["7", 1], "latent_image": ["8", 0]}, "_meta": {"title": "KSampler"}},
               "10": {"class_type": "VAEDecode", "inputs": {"samples": ["9", 0], "vae": ["1", 2]}, "_meta": {"title": "VAE Decode"}},
-              "11": {"class_type": "SaveImage", "inputs": {"filename_prefix": "ComfyUI", "images": ["10", 0]}, "_meta": {"title": "Save Image"}}
+              "11": {"class_type": "SaveImage", "inputs": {"filename_prefix": "ComfyUI", "images": ["10", 0]}, "_meta": {"title": "Save Image"}},
+              "12": {"class_type": "LoraLoader", "inputs": {"lora_name": "detail.safetensors", "strength_model": 1.0, "strength_clip": 1.0,
+                    "model": ["1", 0], "clip": ["1", 1]}, "_meta": {"title": "Load LoRA"}}
             }
             """;
 
@@ -43,6 +45,10 @@ namespace DorteTor.Tests
             var loader = doc.AddObject(new FixedWorkflowLoader());
             doc.Set(prms, "Positive Prompt", "a red barn");
             doc.Set(prms, "Negative Prompt", "fog");
+            doc.Set(prms, "Checkpoint", "dreamshaper_8.safetensors");
+            doc.Set(prms, "LoRA", "barn_style.safetensors");
+            doc.Set(prms, "LoRA Strength", 0.5);
+            doc.Set(prms, "Output Path", "barn_study");
             doc.Set(prms, "Input Image", image);
             doc.Set(prms, "Width", 640);
             doc.Set(prms, "Height", 448);
@@ -67,6 +73,10 @@ namespace DorteTor.Tests
             var nodes = TestHost.Nodes(json);
             string In(string id, string input) => nodes[id].GetProperty("inputs").GetProperty(input).ToString();
 
+            Assert.Equal("dreamshaper_8.safetensors", In("1", "ckpt_name"));
+            Assert.Equal(new[] { "barn_style.safetensors", "0.5", "0.5" },
+                new[] { In("12", "lora_name"), In("12", "strength_model"), In("12", "strength_clip") });
+            Assert.Equal("barn_study", In("11", "filename_prefix"));
             Assert.Equal("a red barn", In("2", "text"));
             Assert.Equal("fog", In("3", "text"));
             Assert.Equal("photo.png", In("4", "image"));
@@ -79,7 +89,9 @@ namespace DorteTor.Tests
 
             var expected = new List<string>
             {
-                "positive_prompt → text (Positive Prompt)", "negative_prompt → text (Negative Prompt)",
+                "checkpoint → ckpt_name (Load Checkpoint)", "lora → lora_name (Load LoRA)",
+                "lora_strength → strength_model (Load LoRA)", "lora_strength → strength_clip (Load LoRA)",
+                "output_path → filename_prefix (Save Image)", "positive_prompt → text (Positive Prompt)", "negative_prompt → text (Negative Prompt)",
                 "input_image → image (Load Image)", "controlnet_preprocessor → preprocessor (AIO Aux Preprocessor)",
                 "controlnet_model → control_net_name (Load ControlNet Model)", "controlnet_strength → strength (Apply ControlNet)",
                 "width → width (Empty Latent Image)", "height → height (Empty Latent Image)",
@@ -98,7 +110,9 @@ namespace DorteTor.Tests
             doc.NewSolution();
 
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
-            using var image = new Bitmap(Assert.Single(generate.Out(2).Cast<string>()));
+            string media = Assert.Single(generate.Out(2).Cast<string>());
+            Assert.StartsWith("barn_study_", Path.GetFileName(media));
+            using var image = new Bitmap(media);
             Assert.True(image.Width > 0);
         }
 

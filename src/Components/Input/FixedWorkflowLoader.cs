@@ -134,6 +134,19 @@ namespace DorteTor.Components.Input
                     else if (tKey == "aio aux preprocessor 2")
                         Apply("controlnet_preprocessor_2", "preprocessor");
 
+                    else if (tKey == "load checkpoint")
+                        Apply("checkpoint", "ckpt_name");
+
+                    else if (tKey == "load lora")
+                    {
+                        Apply("lora", "lora_name");
+                        Apply("lora_strength", "strength_model");
+                        Apply("lora_strength", "strength_clip");
+                    }
+
+                    else if (tKey == "save image")
+                        Apply("output_path", "filename_prefix");
+
                     else
                     {
                         // Fallback for untitled or unrecognized nodes: every parameter is offered
