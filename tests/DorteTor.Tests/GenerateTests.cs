@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using DorteTor.Components.Generate;
 using Grasshopper.Kernel;
 using Xunit;
@@ -19,8 +20,11 @@ namespace DorteTor.Tests
   ""3"": {""class_type"": ""EmptyLatentImage"", ""inputs"": {""width"": 320, ""height"": 192, ""batch_size"": 1}},
   ""4"": {""class_type"": ""KSampler"", ""inputs"": {""seed"": 1, ""steps"": 20, ""cfg"": 7, ""sampler_name"": ""euler"", ""scheduler"": ""normal"", ""denoise"": 1,
         ""model"": [""1"", 0], ""positive"": [""2"", 0], ""negative"": [""2"", 0], ""latent_image"": [""3"", 0]}},
-  ""5"": {""class_type"": ""VAEDecode"", ""inputs"": {""samples"": [""4"", 0], ""vae"": [""1"", 2]}},
-  ""6"": {""class_type"": ""SaveImage"", ""inputs"": {""filename_prefix"": ""test"", ""images"": [""5"", 0]}}
+  ""5"": {""class_type"": ""VAEDecode"", ""inputs"": {""samples"": [""7"", 0], ""vae"": [""1"", 2]}},
+  ""6"": {""class_type"": ""SaveImage"", ""inputs"": {""filename_prefix"": ""test"", ""images"": [""5"", 0]}},
+  ""7"": {""class_type"": ""KSamplerAdvanced"", ""inputs"": {""add_noise"": ""enable"", ""noise_seed"": 1, ""steps"": 20, ""cfg"": 7, ""sampler_name"": ""euler"",
+        ""scheduler"": ""normal"", ""start_at_step"": 10, ""end_at_step"": 20, ""return_with_leftover_noise"": ""disable"",
+        ""model"": [""1"", 0], ""positive"": [""2"", 0], ""negative"": [""2"", 0], ""latent_image"": [""4"", 0]}}
 }";
 
         [Fact]
@@ -36,7 +40,16 @@ namespace DorteTor.Tests
 
             doc.SetValue(generate, 2, true);
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
-            Assert.False(string.IsNullOrEmpty(generate.Out<string>(1)));
+            string promptId = generate.Out<string>(1);
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var sent = JsonDocument.Parse(client.GetStringAsync($"{server.Url}/history/{promptId}").Result)
+                    .RootElement.GetProperty(promptId).GetProperty("prompt")[2];
+                Assert.NotEqual(1, sent.GetProperty("4").GetProperty("inputs").GetProperty("seed").GetInt32());
+                var advanced = sent.GetProperty("7").GetProperty("inputs");
+                Assert.NotEqual(1, advanced.GetProperty("noise_seed").GetInt32());
+                Assert.False(advanced.TryGetProperty("seed", out _));
+            }
             Assert.Equal(1.0, generate.Out<double>(4));
             string media = Assert.Single(generate.Out(2)).ToString();
             Assert.StartsWith(Path.GetTempPath(), media);

@@ -327,7 +327,8 @@ namespace DorteTor.Components.Generate
         }
 
         /// <summary>
-        /// Only KSampler, KSamplerAdvanced and SamplerCustom get a seed forced in. Nodes whose type
+        /// Only KSampler, KSamplerAdvanced and SamplerCustom get a seed forced in, under the input
+        /// each reads: seed on KSampler, noise_seed on the other two. Nodes whose type
         /// contains "Noise" are changed only if they already have a seed input.
         /// </summary>
         private void EnsureUniqueExecution(Dictionary<string, JsonElement> workflow, System.Text.StringBuilder log)
@@ -356,7 +357,7 @@ namespace DorteTor.Components.Generate
                                 
                                 // Always set a unique seed to ensure re-execution
                                 int uniqueSeed = (int)((timestamp + random.Next(1000, 9999)) % int.MaxValue);
-                                inputsDict["seed"] = uniqueSeed;
+                                inputsDict[type == "KSampler" ? "seed" : "noise_seed"] = uniqueSeed;
                                 
                                 log.AppendLine($"[{DateTime.Now:HH:mm:ss}] Set unique seed {uniqueSeed} for {type} node {key}");
                                 
