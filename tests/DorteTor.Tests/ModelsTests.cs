@@ -38,11 +38,12 @@ namespace DorteTor.Tests
             doc.Set(scanner, "Custom", Path.Combine(root, "vae"), " ");
             doc.NewSolution();
 
-            Assert.Equal(new[] { "sd15.safetensors", "sdxl.ckpt" }, scanner.Out(0));
+            Assert.Equal(new[] { "sd15.safetensors", "xl/sdxl.ckpt" }, scanner.Out(0));
             Assert.Equal(new[] { "canny.pth", "canny.yaml" }, scanner.Out(10));
             Assert.Equal(new[] { "ae.pt" }, scanner.Out(15));
             var all = scanner.Out(16).Cast<string>().ToList();
             Assert.Contains("[CKPT] sd15.safetensors", all);
+            Assert.Contains("[CKPT] xl/sdxl.ckpt", all);
             Assert.Contains("[LORA] detail.safetensors", all);
             Assert.Contains("[UP] 4x.pth", all);
             Assert.Contains("[CUSTOM] ae.pt", all);

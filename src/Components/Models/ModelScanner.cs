@@ -271,9 +271,8 @@ namespace DorteTor.Components.Models
                 // Extensions depend on the type label, e.g. ControlNet also accepts .yaml/.yml and
                 // Custom also accepts .json.
                 var supportedExtensions = GetSupportedExtensions(folderType);
-                // With subfolders enabled, a file deep in the tree is returned under its bare
-                // name. Two files with the same name in different subfolders therefore both appear
-                // and look identical.
+                // With subfolders enabled, a file deep in the tree is returned under its path
+                // relative to the folder, the name ComfyUI's loaders know it by.
                 var searchOption = includeSubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
 
                 // "*.*" lists everything; the real filter is the suffix check below. It is
@@ -303,11 +302,10 @@ namespace DorteTor.Components.Models
                         // Build a prefixed name when the file sits in a subfolder
                         if (!string.IsNullOrEmpty(relativeDir) && relativeDir != ".")
                         {
-                            string modelName = $"{relativeDir}/{fileName}";
+                            fileName = $"{relativeDir}/{fileName}";
                         }
                     }
 
-                    // For ComfyUI, typically just the filename is needed
                     models.Add(fileName);
                 }
 
