@@ -210,20 +210,20 @@ namespace DorteTor.Tests
         }
 
         private const string Neg = "people, human, person, crowd, pedestrians";
-        private const string Flux = "A architectural exterior. Key materials include brick. Lighting: golden hour. highly realistic architectural visualization";
+        private const string Flux = "A architectural exterior. Key materials include brick. Lighting: golden hour. copper louvres. highly realistic architectural visualization";
 
         [Theory]
-        [InlineData(0, "SD15", new[] { "Architectural Exterior, (Brick:1.50), Golden Hour, Slow Orbit, masterpiece, best quality, highly detailed, 8k", "ray tracing" }, Neg)]
-        [InlineData(1, "SDXL", new[] { "Architectural Exterior, (Brick:1.50), Golden Hour, Slow Orbit, masterpiece, best quality, ultra detailed, 4k", "sharp focus" }, Neg)]
+        [InlineData(0, "SD15", new[] { "Architectural Exterior, (Brick:1.50), Golden Hour, Slow Orbit, (copper louvres:2.00), masterpiece, best quality, highly detailed, 8k", "ray tracing" }, Neg)]
+        [InlineData(1, "SDXL", new[] { "Architectural Exterior, (Brick:1.50), Golden Hour, Slow Orbit, (copper louvres:2.00), masterpiece, best quality, ultra detailed, 4k", "sharp focus" }, Neg)]
         [InlineData(2, "Flux", new[] { Flux, "professional rendering quality." }, Neg)]
         [InlineData(3, "FluxKrea", new[] { Flux, "professional rendering quality." }, Neg)]
-        [InlineData(4, "FluxKontext", new[] { Flux, "Modify only the requested elements", "Maintain realistic brick material definition", "Maintain consistent golden hour lighting across", "believable spatial relationships." }, Neg + ", composition drift, camera shift")]
-        [InlineData(5, "QwenImageEdit", new[] { "Transform the image into a architectural exterior. Use brick materials", "Use golden hour lighting while", "material consistency." }, Neg + ", distorted geometry, warped architecture")]
-        [InlineData(6, "ZImageTurbo", new[] { "Architectural Exterior, Brick, Golden Hour, Slow Orbit, high quality, sharp focus" }, Neg)]
+        [InlineData(4, "FluxKontext", new[] { Flux, "Modify only the requested elements", "Maintain realistic brick material definition", "Maintain consistent golden hour lighting across", "believable spatial relationships." }, Neg + ". rusty gutters, composition drift, camera shift")]
+        [InlineData(5, "QwenImageEdit", new[] { "Transform the image into a architectural exterior. Use brick materials", "Use golden hour lighting while", "copper louvres. Preserve", "material consistency." }, Neg + ", rusty gutters, distorted geometry, warped architecture")]
+        [InlineData(6, "ZImageTurbo", new[] { "Architectural Exterior, Brick, Golden Hour, Slow Orbit, copper louvres, high quality, sharp focus" }, Neg)]
         [InlineData(7, "WAN22", new[] { Flux, "The camera performs a slow orbit. stable temporal consistency", "stable architectural geometry." }, Neg)]
         [InlineData(8, "LTXV", new[] { Flux, "The camera performs a slow orbit. stable temporal consistency", "stable architectural geometry. strong frame-to-frame consistency", "throughout the video sequence." }, Neg)]
         [InlineData(9, "LTXV2", new[] { Flux, "The camera performs a slow orbit.", "cinematic temporal continuity throughout the video sequence." }, Neg)]
-        [InlineData(42, "42", new[] { "Architectural Exterior, (Brick:1.50), Golden Hour, Slow Orbit, masterpiece, best quality, ultra detailed, 4k", "sharp focus" }, Neg)]
+        [InlineData(42, "42", new[] { "Architectural Exterior, (Brick:1.50), Golden Hour, Slow Orbit, (copper louvres:2.00), masterpiece, best quality, ultra detailed, 4k", "sharp focus" }, Neg)]
         public void BuildPromptWritesEachModelsPrompt(int model, string name, string[] positiveInOrder, string negativeStart)
         {
             var doc = new GH_Document();
@@ -233,8 +233,14 @@ namespace DorteTor.Tests
             var lighting = doc.AddObject(new LightingComponent());
             var motion = doc.AddObject(new CameraMotionComponent());
             var negative = doc.AddObject(new NegativePromptPresetComponent());
+            var custom = doc.AddObject(new CustomTokenComponent());
+            var customNegative = doc.AddObject(new CustomTokenComponent());
             var build = doc.AddObject(new PromptCompilerComponent());
             material.Click("Brick");
+            doc.SetValue(custom, 0, "copper louvres");
+            doc.SetValue(custom, 1, 2);
+            doc.SetValue(customNegative, 0, "rusty gutters");
+            doc.SetValue(customNegative, 2, true);
             negative.Click("No People");
             doc.Wire(material, 1, weight, 0);
             doc.SetValue(weight, 1, 1.5);
@@ -243,6 +249,8 @@ namespace DorteTor.Tests
             doc.Wire(lighting, 1, build, 0);
             doc.Wire(weight, 0, build, 0);
             doc.Wire(subject, 1, build, 0);
+            doc.Wire(custom, 0, build, 0);
+            doc.Wire(customNegative, 0, build, 0);
             doc.SetValue(build, 1, model);
             doc.NewSolution();
 
@@ -256,6 +264,7 @@ namespace DorteTor.Tests
             }
             Assert.EndsWith(positiveInOrder.Last(), positive);
             Assert.DoesNotContain("pedestrians", positive);
+            Assert.DoesNotContain("rusty gutters", positive);
             Assert.StartsWith(negativeStart, build.Out<string>(1));
             Assert.Equal(name, build.Out<string>(2));
         }

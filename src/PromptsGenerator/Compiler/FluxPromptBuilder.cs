@@ -115,6 +115,11 @@ namespace DorteTor.PromptsGenerator.Compiler
             if(!string.IsNullOrWhiteSpace(vegetation))
                 sb.Append($"Vegetation: {vegetation.ToLower()}. ");
 
+            // Custom text, positive tokens only, kept as written
+            string custom = JoinCategory(Positive(tokens), "Custom", ", ");
+            if(!string.IsNullOrWhiteSpace(custom))
+                sb.Append($"{custom}. ");
+
             // Quality baseline — always appended last
             sb.Append(string.Join(", ", PromptDefaults.FluxQuality));
             sb.Append(".");

@@ -8,8 +8,8 @@ namespace DorteTor.PromptsGenerator.Compiler
 {
     /// <summary>
     /// Builds an instruction-style edit prompt in fixed sentence order: scene, style, materials,
-    /// environment, lighting, camera, composition, palette, rendering, people, vegetation, then
-    /// fixed preservation clauses.
+    /// environment, lighting, camera, composition, palette, rendering, people, vegetation, custom
+    /// text, then fixed preservation clauses.
     /// </summary>
     public class QwenPromptBuilder : IPromptBuilder
     {
@@ -228,6 +228,17 @@ namespace DorteTor.PromptsGenerator.Compiler
                 sb.Append("Add ");
                 sb.Append(vegetation.ToLower());
                 sb.Append(" vegetation with believable distribution and organic detail. ");
+            }
+
+            string custom = PromptUtilities.JoinCategory(
+                PromptUtilities.Positive(tokens),
+                "Custom",
+                ", ");
+
+            if (!string.IsNullOrWhiteSpace(custom))
+            {
+                sb.Append(custom);
+                sb.Append(". ");
             }
 
             // These closing clauses are always appended, so the prompt is never empty even with no
