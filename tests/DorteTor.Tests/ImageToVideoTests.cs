@@ -18,11 +18,11 @@ namespace DorteTor.Tests
     {
         [Theory]
         [InlineData("LTX ITV", "\"LTXVImgToVideo\"", 12, "SaveAnimatedWEBP")]
-        [InlineData("LTX 2.3 ITV", "ltx-2.3-22b-distilled-lora-384", 24, "SaveVideo")]
-        [InlineData("LTX 2 ITV Distilled", "ltx-2-19b-distilled.safetensors", 23, "SaveVideo")]
-        [InlineData("LTX 2 ITV Distilled + Camera LoRA", "camera-control", 24, "SaveVideo")]
+        [InlineData("LTX 2.3 ITV", "ltx-2.3-22b-distilled-lora-384", 26, "SaveVideo")]
+        [InlineData("LTX 2 ITV Distilled", "ltx-2-19b-distilled.safetensors", 25, "SaveVideo")]
+        [InlineData("LTX 2 ITV Distilled + Camera LoRA", "camera-control", 26, "SaveVideo")]
         [InlineData("Wan 2.2 ITV 5B", "\"Wan22ImageToVideoLatent\"", 12, "SaveVideo")]
-        [InlineData("Wan 2.2 ITV 14B", "\"WanImageToVideo\"", 21, "SaveVideo")]
+        [InlineData("Wan 2.2 ITV 14B", "\"WanImageToVideo\"", 33, "SaveVideo")]
         public void EachMenuEntryGivesItsWorkflow(string entry, string marker, int nodeCount, string output)
         {
             var doc = new GH_Document();
@@ -44,7 +44,7 @@ namespace DorteTor.Tests
             ["Len"] = 49, ["FPS"] = 12.5, ["FR"] = 30, ["Seed"] = 7, ["Steps"] = 11, ["CFG"] = 2.5,
             ["Sampler"] = "dpmpp_2m", ["Strength"] = 0.25, ["Compress"] = 20, ["MaxShift"] = 1.5,
             ["BaseShift"] = 0.5, ["LongEdge"] = 1024, ["LoRA"] = "l.safetensors", ["LoRAStr"] = 0.75,
-            ["Ckpt"] = "c.safetensors", ["TEnc"] = "t.safetensors", ["AudioVAE"] = "a.safetensors",
+            ["Ckpt"] = "c.safetensors", ["TEnc"] = "t.safetensors", ["AudioVAE"] = "a.safetensors", ["Upscale"] = "up.safetensors",
         };
 
         static readonly string[] LtxAll =
@@ -69,7 +69,7 @@ namespace DorteTor.Tests
             "LTXVImgToVideoInplace : strength = 0.25", "LTXVPreprocess : img_compression = 20",
             "ResizeImagesByLongerEdge : longer_edge = 1024", "RandomNoise : noise_seed = 7", "CFGGuider : cfg = 2.5",
             "LTXAVTextEncoderLoader : ckpt_name = c.safetensors", "LTXAVTextEncoderLoader : text_encoder = t.safetensors",
-            "LTXVAudioVAELoader : ckpt_name = a.safetensors",
+            "LTXVAudioVAELoader : ckpt_name = a.safetensors", "LatentUpscaleModelLoader : model_name = up.safetensors",
         };
 
         static readonly string[] LtxLora = { "LoraLoaderModelOnly : lora_name = l.safetensors", "LoraLoaderModelOnly : strength_model = 0.75" };
@@ -95,7 +95,7 @@ namespace DorteTor.Tests
         {
             ["Pos"] = "pos", ["Neg"] = "neg", ["Img"] = "in.png", ["Out"] = "out", ["W"] = 832, ["H"] = 480, ["FPS"] = 24.0,
             ["Dur"] = 3.0, ["Seed"] = 7, ["Steps"] = 9, ["CFG"] = 4.5, ["Shift"] = 6.0, ["UNetLN"] = "lo.safetensors",
-            ["UNetHN"] = "hi.safetensors", ["CLIP"] = "c.safetensors", ["VAE"] = "v.safetensors",
+            ["UNetHN"] = "hi.safetensors", ["CLIP"] = "c.safetensors", ["VAE"] = "v.safetensors", ["4Step"] = true,
         };
 
         static readonly string[] Wan14B =
@@ -104,7 +104,9 @@ namespace DorteTor.Tests
             "WanImageToVideo : width = 832", "WanImageToVideo : height = 480", "Float (FPS) : value = 24",
             "Float (Duration) : value = 3", "high-noise : noise_seed = 7", "Int (Steps) : value = 9", "Float (CFG) : value = 4.5",
             "Shift : value = 6", "low-noise : unet_name = lo.safetensors", "high-noise : unet_name = hi.safetensors",
-            "CLIPLoader : clip_name = c.safetensors", "VAELoader : vae_name = v.safetensors",
+            "CLIPLoader : clip_name = c.safetensors", "VAELoader : vae_name = v.safetensors", "Enable 4steps LoRA? : value = True",
+            "Switch Model high-noise : switch = True", "Switch Model low-noise : switch = True", "Switch Steps : switch = True",
+            "Switch CFG : switch = True", "Switch Split : switch = True",
         };
 
         [Theory]
