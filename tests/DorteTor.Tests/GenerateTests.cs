@@ -41,9 +41,9 @@ namespace DorteTor.Tests
             doc.SetValue(generate, 2, true);
             Assert.Equal("Completed", TestHost.WaitForGenerate(doc, generate));
             string promptId = generate.Out<string>(1);
-            using (var client = new System.Net.Http.HttpClient())
+            using (var client = new System.Net.WebClient())
             {
-                var sent = JsonDocument.Parse(client.GetStringAsync($"{server.Url}/history/{promptId}").Result)
+                var sent = JsonDocument.Parse(client.DownloadString($"{server.Url}/history/{promptId}"))
                     .RootElement.GetProperty(promptId).GetProperty("prompt")[2];
                 Assert.NotEqual(1, sent.GetProperty("4").GetProperty("inputs").GetProperty("seed").GetInt32());
                 var advanced = sent.GetProperty("7").GetProperty("inputs");
