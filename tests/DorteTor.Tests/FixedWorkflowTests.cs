@@ -36,10 +36,10 @@ namespace DorteTor.Tests
             }
             """;
 
-        private static (GH_Document Doc, GH_Component Loader) Build(string image)
+        private static (GH_Document Doc, GH_Component Loader) Build(string image, string graph = Sd15)
         {
             string file = Path.Combine(TestHost.TempDir(), "sd15.json");
-            File.WriteAllText(file, Sd15);
+            File.WriteAllText(file, graph);
             var doc = new GH_Document();
             var prms = doc.AddObject(new FixedWorkflowParameters());
             var loader = doc.AddObject(new FixedWorkflowLoader());
@@ -99,6 +99,15 @@ namespace DorteTor.Tests
                 "sampler → sampler_name (KSampler)", "scheduler → scheduler (KSampler)",
             };
             Assert.Equal(expected.OrderBy(s => s), loader.Out(1).Cast<string>().OrderBy(s => s));
+        }
+
+        [Fact]
+        public void PromptNodesWithTheSameDefaultTitleGoByTheirSamplerInput()
+        {
+            var (_, loader) = Build("photo.png", Sd15.Replace("\"Positive Prompt\"", "\"CLIP Text Encode (Prompt)\"").Replace("\"Negative Prompt\"", "\"CLIP Text Encode (Prompt)\""));
+            var nodes = TestHost.Nodes(loader.Out<string>(0));
+            Assert.Equal("a red barn", nodes["2"].GetProperty("inputs").GetProperty("text").GetString());
+            Assert.Equal("fog", nodes["3"].GetProperty("inputs").GetProperty("text").GetString());
         }
 
         [Fact]

@@ -65,16 +65,45 @@ namespace DorteTor.Tests
             Assert.Equal(media, generate.Out<string>(2));
         }
 
+        /// <summary>The graph with a LoadImage of a file the server does not have.</summary>
+        private static readonly string MissingImageGraph = Graph.Replace(
+            @"""class_type"": ""EmptyLatentImage"", ""inputs"": {""width"": 320, ""height"": 192, ""batch_size"": 1}",
+            @"""class_type"": ""LoadImage"", ""inputs"": {""image"": ""nowhere.png""}");
+
+        [Fact]
+        public void WorkflowChangedDuringARunShowsOnlyTheNewRun()
+        {
+            using var server = new ComfyServer();
+            var doc = new GH_Document();
+            var generate = doc.AddObject(new Generate());
+            doc.SetValue(generate, 0, server.Url);
+            doc.SetValue(generate, 1, Graph);
+            doc.SetValue(generate, 2, true);
+            doc.NewSolution();
+            doc.SetValue(generate, 1, MissingImageGraph);
+            doc.NewSolution();
+            Assert.Equal("Error", TestHost.WaitForGenerate(doc, generate));
+
+            // The first run completes after that; its result must not replace the current one.
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 4)
+            {
+                Rhino.RhinoApp.PumpUiQueue();
+                doc.NewSolution();
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.Equal("Error", generate.Out<string>(0));
+            Assert.Empty(generate.Out(2));
+        }
+
         [Fact]
         public void MissingInputImageEndsInTheServersError()
         {
             using var server = new ComfyServer();
             var doc = new GH_Document();
             var generate = doc.AddObject(new Generate());
-            string graph = Graph.Replace(@"""class_type"": ""EmptyLatentImage"", ""inputs"": {""width"": 320, ""height"": 192, ""batch_size"": 1}",
-                @"""class_type"": ""LoadImage"", ""inputs"": {""image"": ""nowhere.png""}");
             doc.SetValue(generate, 0, server.Url);
-            doc.SetValue(generate, 1, graph);
+            doc.SetValue(generate, 1, MissingImageGraph);
             doc.SetValue(generate, 2, true);
             Assert.Equal("Error", TestHost.WaitForGenerate(doc, generate));
             Assert.Contains("nowhere.png", generate.Out<string>(3));

@@ -88,6 +88,8 @@ namespace DorteTor.Tests
 
             Assert.True(editor.Out<bool>(2));
             var emitted = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(parameters.Out<string>(0));
+            if (parameters is TripoSRWorkflowParams)
+                Assert.Equal(0.85, emitted["foreground_ratio"].GetDouble());
             var nodes = TestHost.Nodes(editor.Out<string>(0)).Values;
             var changed = editor.Out(4).Cast<string>().ToList();
             foreach (var key in emitted.Keys)

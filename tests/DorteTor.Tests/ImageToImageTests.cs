@@ -130,6 +130,27 @@ namespace DorteTor.Tests
             Assert.Equal(ids["Load Image"].Single(), Node(json, "VAEEncode").GetProperty("pixels")[0].GetString());
         }
 
+        [Fact]
+        public void LorasAfterTheRefinerKeepTheirOwnNameAndStrength()
+        {
+            var doc = new GH_Document();
+            var parameters = doc.AddObject(new SdxlWorkflowParams());
+            var editor = doc.AddObject(new ITIWorkflowEditor());
+            doc.Wire(parameters, 0, editor, 1);
+            string third = @"""99"": {""class_type"": ""LoraLoader"", ""inputs"": {""lora_name"": ""third.safetensors"", ""strength_model"": 0.5, ""strength_clip"": 0.5}}, ";
+            doc.SetValue(editor, 0, TestHost.Workflow("ITI", "SDXL ControlNet with LoRA.json").Insert(1, third));
+            doc.Set(parameters, "Base LoRA", "base.safetensors");
+            doc.Set(parameters, "Base LoRA Strength", 0.8);
+            doc.Set(parameters, "Refiner LoRA", "refiner.safetensors");
+            doc.NewSolution();
+
+            string json = editor.Out<string>(0);
+            Assert.Equal("base.safetensors", Node(json, "LoraLoader", 0).GetProperty("lora_name").GetString());
+            Assert.Equal("refiner.safetensors", Node(json, "LoraLoader", 1).GetProperty("lora_name").GetString());
+            Assert.Equal("third.safetensors", Node(json, "LoraLoader", 2).GetProperty("lora_name").GetString());
+            Assert.Equal(0.5, Node(json, "LoraLoader", 2).GetProperty("strength_model").GetDouble());
+        }
+
         /// <summary>
         /// Every input set to its own value so that every key is emitted and shows by its value in
         /// Changed; the keys a file has no node for are named.

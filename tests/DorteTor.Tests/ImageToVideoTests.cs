@@ -155,6 +155,21 @@ namespace DorteTor.Tests
         }
 
         [Fact]
+        public void LoneUntitledPromptNodeTakesThePositivePrompt()
+        {
+            var doc = new GH_Document();
+            var prm = doc.AddObject(new WanITV5BWorkflowParams());
+            var editor = doc.AddObject(new ITVWorkflowEditor());
+            doc.Wire(prm, 0, editor, 1);
+            doc.SetValue(editor, 0, @"{""1"": {""class_type"": ""CLIPTextEncode"", ""inputs"": {""text"": """", ""clip"": [""2"", 0]}}}");
+            doc.Set(prm, "Pos", "a boat drifts");
+            doc.Set(prm, "Neg", "blurry");
+            doc.Set(prm, "Img", "start.png");
+            doc.NewSolution();
+            Assert.Equal("a boat drifts", TestHost.Nodes(editor.Text("Workflow JSON"))["1"].GetProperty("inputs").GetProperty("text").GetString());
+        }
+
+        [Fact]
         public void Wan5BRunsFromAnInputImageAndDownloadsItsOutput()
         {
             using var server = new ComfyServer();

@@ -64,6 +64,25 @@ namespace DorteTor.Tests
         }
 
         [Fact]
+        public void NumberedPromptAndAdvancedSamplerTakeTheirOwnInputs()
+        {
+            var doc = new GH_Document();
+            var editor = doc.AddObject(new UpscalingWorkflowEditor());
+            doc.SetValue(editor, 0, @"{
+  ""1"": {""class_type"": ""CLIPTextEncode"", ""inputs"": {""text"": """"}, ""_meta"": {""title"": ""Prompt""}},
+  ""2"": {""class_type"": ""CLIPTextEncode"", ""inputs"": {""text"": """"}, ""_meta"": {""title"": ""Prompt 1""}},
+  ""3"": {""class_type"": ""KSamplerAdvanced"", ""inputs"": {""noise_seed"": 1, ""steps"": 20}}}");
+            doc.SetValue(editor, 1, @"{""positive"": ""plain"", ""positive_1"": ""numbered"", ""seed"": 42, ""denoise"": 0.5}");
+            doc.NewSolution();
+
+            var nodes = TestHost.Nodes(editor.Out<string>(0));
+            Assert.Equal("plain", nodes["1"].GetProperty("inputs").GetProperty("text").GetString());
+            Assert.Equal("numbered", nodes["2"].GetProperty("inputs").GetProperty("text").GetString());
+            var sampler = nodes["3"].GetProperty("inputs");
+            Assert.Equal(new[] { "noise_seed=42", "steps=20" }, sampler.EnumerateObject().Select(i => $"{i.Name}={i.Value}"));
+        }
+
+        [Fact]
         public void JustUpscaleRunsFromAnInputPng()
         {
             using var server = new ComfyServer();

@@ -33,6 +33,11 @@ namespace DorteTor.Components.Generate
         /// resubmission.
         /// </summary>
         private string lastExecutionKey = "";
+        /// <summary>
+        /// Counts submitted runs. Only the latest run reports back; one still in flight when a
+        /// newer one starts is dropped when it finishes.
+        /// </summary>
+        private int runCount = 0;
         
         // Cache
         private class ExecutionResult
@@ -172,25 +177,27 @@ namespace DorteTor.Components.Generate
                 }
             }
 
-            // These three fields must be set before Task.Run. Any solve triggered while the task
+            // These fields must be set before Task.Run. Any solve triggered while the task
             // runs then takes the echo branch above, and the stale result is not shown as current.
             isExecuting = true;
             lastExecutionKey = key;
             lastResult = null;
+            int run = ++runCount;
 
             // Start execution
             Task.Run(async () =>
             {
+                ExecutionResult? result = null;
                 try
                 {
                     // Runs on the thread pool. ExecuteWorkflow catches its own errors, so this
                     // handler mostly covers failures thrown outside its try block.
-                    lastResult = await ExecuteWorkflow(serverUrl, workflowJson, timeoutMinutes)
+                    result = await ExecuteWorkflow(serverUrl, workflowJson, timeoutMinutes)
                         .ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
-                    lastResult = new ExecutionResult
+                    result = new ExecutionResult
                     {
                         Status = "Error",
                         PromptId = "",
@@ -204,9 +211,13 @@ namespace DorteTor.Components.Generate
                     // Update component display
                     Rhino.RhinoApp.InvokeOnUiThread(() =>
                     {
-                        // Cleared on the UI thread, just before ExpireSolution(true) schedules a
+                        // A newer run has started since this one: its result is not shown.
+                        if (run != runCount)
+                            return;
+                        // Set on the UI thread, just before ExpireSolution(true) schedules a
                         // new solve. That solve sees isExecuting false and the same key, so it
                         // lands in the replay branch and shows lastResult.
+                        lastResult = result;
                         isExecuting = false;
                         ExpireSolution(true);
                     });
@@ -217,8 +228,8 @@ namespace DorteTor.Components.Generate
             WriteOutputs(da, "Starting...", "", new List<string>(), 
                 "Initializing workflow execution...", 0.0);
                 
-            // lastResult was nulled just above, so this only overwrites "Starting..." if the
-            // background task has already finished.
+            // lastResult was nulled just above and is set again only on the UI thread, so this
+            // only overwrites "Starting..." if the run has already reported back.
             if (lastResult != null)
             {
                 WriteOutputs(da, lastResult.Status, lastResult.PromptId, lastResult.OutputImages, 
@@ -329,7 +340,7 @@ namespace DorteTor.Components.Generate
         /// <summary>
         /// Only KSampler, KSamplerAdvanced and SamplerCustom get a seed forced in, under the input
         /// each reads: seed on KSampler, noise_seed on the other two. Nodes whose type
-        /// contains "Noise" are changed only if they already have a seed input.
+        /// contains "Noise" are changed only if they already have a seed or noise_seed input.
         /// </summary>
         private void EnsureUniqueExecution(Dictionary<string, JsonElement> workflow, System.Text.StringBuilder log)
         {
@@ -380,10 +391,12 @@ namespace DorteTor.Components.Generate
                             {
                                 var inputsDict = JsonSerializer.Deserialize<Dictionary<string, object>>(inputs.GetRawText()) ?? new Dictionary<string, object>();
                                 
-                                if (inputsDict.ContainsKey("seed"))
+                                // RandomNoise, which feeds SamplerCustomAdvanced, names it noise_seed.
+                                string seedKey = inputsDict.ContainsKey("noise_seed") ? "noise_seed" : "seed";
+                                if (inputsDict.ContainsKey(seedKey))
                                 {
                                     int uniqueSeed = (int)((timestamp + random.Next(1000, 9999)) % int.MaxValue);
-                                    inputsDict["seed"] = uniqueSeed;
+                                    inputsDict[seedKey] = uniqueSeed;
                                     
                                     log.AppendLine($"[{DateTime.Now:HH:mm:ss}] Set unique seed {uniqueSeed} for {type} node {key}");
                                     

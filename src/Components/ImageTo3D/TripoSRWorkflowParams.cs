@@ -107,8 +107,8 @@ namespace DorteTor.Components.ImageTo3D
             // the workflow's values whenever this component is connected.
             dict["chunk_size"] = chunkSize;
             dict["mc_resolution"] = mcResolution;
-            // Sent unscaled, so the default reaches TripoSRSampler as 25, not 0.25.
-            dict["foreground_ratio"] = foregroundRatio;
+            // The percentage reaches TripoSRSampler as a fraction: the default 25 is sent as 0.25.
+            dict["foreground_ratio"] = foregroundRatio / 100.0;
 
             if (!string.IsNullOrWhiteSpace(rembgModel))
                 dict["rembg_model"] = rembgModel;

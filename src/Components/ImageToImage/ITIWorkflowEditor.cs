@@ -435,7 +435,7 @@ namespace DorteTor.Components.ImageToImage
                         {
                             var pn = Normalize(kv.Key);
 
-                            if (!isRefiner &&
+                            if (ordinal == 0 &&
                                 IsAny(pn, "lora"))
                             {
                                 current["lora_name"] = kv.Value;
@@ -459,7 +459,7 @@ namespace DorteTor.Components.ImageToImage
                                     kv.Value);
                             }
 
-                            if (!isRefiner &&
+                            if (ordinal == 0 &&
                                 IsAny(pn,
                                     "lorastrength",
                                     "lorastr"))

@@ -53,12 +53,11 @@ namespace DorteTor.Components.ImageToImage
         {
             var result = new Dictionary<string, object>();
 
-            // When an input has no data, Sampler and Scheduler fall back to the empty strings
-            // here, not to the registered "res_multistep" and "simple".
+            // When an input has no data, Sampler and Scheduler keep the registered defaults.
             string positive = "";
             string unet = "", vae = "", clip = "", modelPatch = "";
             string inputImage = "", outputPath = "";
-            string sampler = "", scheduler = "";
+            string sampler = "res_multistep", scheduler = "simple";
             string cnPre = "";
             double cfg = 1.0;
             int seed = -1; int steps = 9;

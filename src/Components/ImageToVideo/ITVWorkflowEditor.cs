@@ -269,8 +269,9 @@ namespace DorteTor.Components.ImageToVideo
                     }
                     else if (!hasExplicitClip)
                     {
-                        // Only fall back to order if no node is explicitly titled.
-                        negativeClip[nodeId] = clipNodes.IndexOf(nodeId) == clipNodes.Count - 1;
+                        // Only fall back to order if no node is explicitly titled. A lone
+                        // prompt node is the positive one.
+                        negativeClip[nodeId] = clipNodes.Count > 1 && clipNodes.IndexOf(nodeId) == clipNodes.Count - 1;
                     }
                     else
                     {

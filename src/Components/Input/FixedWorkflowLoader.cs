@@ -78,6 +78,12 @@ namespace DorteTor.Components.Input
 
                 var debug = new List<string>();
 
+                // Nodes wired into a sampler's negative input; a prompt node among them takes
+                // the negative prompt even when its title is the same as the positive one's.
+                var negativeIds = new HashSet<string>(nodes.Values
+                    .Where(n => n.TryGetProperty("inputs", out var i) && i.TryGetProperty("negative", out var link) && link.ValueKind == JsonValueKind.Array)
+                    .Select(n => n.GetProperty("inputs").GetProperty("negative")[0].ToString()));
+
                 // Iterates a snapshot because each node entry is reassigned at the end of the loop
                 // body, which would otherwise invalidate the enumerator.
                 foreach (var node in nodes.ToList())
@@ -111,9 +117,9 @@ namespace DorteTor.Components.Input
                     // reached only because "load image" is compared with ==, not Contains.
                     if (tKey == "load image") Apply("input_image", "image");
                     else if (tKey == "load image 2") Apply("input_image_2", "image");
-                    else if (tKey.Contains("prompt") && !tKey.Contains("neg"))
+                    else if (tKey.Contains("prompt") && !tKey.Contains("neg") && !negativeIds.Contains(node.Key))
                         Apply("positive_prompt", "text");
-                    else if (tKey.Contains("prompt") && tKey.Contains("neg"))
+                    else if (tKey.Contains("prompt"))
                         Apply("negative_prompt", "text");
 
                     else if (tKey == "load controlnet model")

@@ -157,12 +157,12 @@ namespace DorteTor.Components.Upscaling
                 debug.Add("CLIP nodes: " + string.Join(", ", clipRoles.Select(k => k.Key + "=" + k.Value)));
 
                 // Returns the first string-valued parameter whose normalized key contains, or is
-                // contained in, the role, so "positive" also matches "positive_prompt"; dictionary
-                // order decides ties.
+                // contained in, the role, so "positive" also matches "positive_prompt"; a key equal
+                // to the role comes first, then dictionary order decides ties.
                 string FindPromptParam(string role)
                 {
                     var wanted = Normalize(role);
-                    foreach (var k in parameters.Keys)
+                    foreach (var k in parameters.Keys.OrderBy(k => Normalize(k) != wanted))
                     {
                         var nk = Normalize(k);
                         if (nk == wanted || nk.Contains(wanted) || wanted.Contains(nk))
@@ -275,12 +275,14 @@ namespace DorteTor.Components.Upscaling
 
                             case "KSampler":
                             case "KSamplerAdvanced":
-                                ApplyScalar("seed", "seed");
+                                // KSamplerAdvanced reads its seed as noise_seed and has no denoise.
+                                ApplyScalar("seed", classType == "KSampler" ? "seed" : "noise_seed");
                                 ApplyScalar("steps", "steps");
                                 ApplyScalar("cfg_scale", "cfg");
                                 ApplyScalar("sampler", "sampler_name");
                                 ApplyScalar("scheduler", "scheduler");
-                                ApplyScalar("denoise", "denoise");
+                                if (classType == "KSampler")
+                                    ApplyScalar("denoise", "denoise");
                                 break;
 
                             case "SaveImage":
