@@ -12,8 +12,13 @@ namespace DorteTor.Models
     public class ControlNetPreprocessorSelector : GH_Component
     {
         /// <summary>
-        /// Index into preprocessors; 0 selects the first entry. It is only set from menu clicks and
-        /// is not saved with the document, so a reopened file starts at 0.
+        /// Bold font of the menu headings, made once and shared by every menu opened.
+        /// </summary>
+        private static System.Drawing.Font? headingFont;
+
+        /// <summary>
+        /// Index into preprocessors; 0 selects the first entry. It is set from menu clicks and
+        /// saved with the document.
         /// </summary>
         private int selectedIndex = 0;
 
@@ -120,7 +125,7 @@ namespace DorteTor.Models
                 var item = new ToolStripMenuItem(text)
                 {
                     Enabled = false,
-                    Font = new System.Drawing.Font(
+                    Font = headingFont ??= new System.Drawing.Font(
                         menu.Font,
                         System.Drawing.FontStyle.Bold)
                 };
@@ -227,6 +232,21 @@ namespace DorteTor.Models
             AddPreprocessor("TilePreprocessor");
             AddPreprocessor("TTPlanet_TileGF_Preprocessor");
             AddPreprocessor("TTPlanet_TileSimple_Preprocessor");
+        }
+
+        /// <summary>
+        /// The chosen index is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetInt32("SelectedIndex", selectedIndex);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetInt32("SelectedIndex", ref selectedIndex);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new Guid("120EECF2-7358-45FB-9B64-CEB112A885FC");

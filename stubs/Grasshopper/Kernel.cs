@@ -339,9 +339,15 @@ namespace Grasshopper.Kernel
 
         protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
+        /// <summary>
+        /// The host's standard items (named "host"; here they do nothing) around the component's own.
+        /// </summary>
         public override bool AppendMenuItems(ToolStripDropDown menu)
         {
+            Menu_AppendItem(menu, "Preview", null, true).Name = "host";
+            Menu_AppendItem(menu, "Enable", null, true).Name = "host";
             AppendAdditionalComponentMenuItems(menu);
+            Menu_AppendItem(menu, "Help", null, true).Name = "host";
             return true;
         }
 

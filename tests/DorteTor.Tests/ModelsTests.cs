@@ -1,13 +1,22 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using DorteTor.Components.ImageTo3D;
+using DorteTor.Components.ImageToImage;
+using DorteTor.Components.ImageToVideo;
 using DorteTor.Components.Models;
+using DorteTor.Components.TextToImage;
+using DorteTor.Components.Upscaling;
+using DorteTor.Models;
 using Grasshopper.Kernel;
 using Xunit;
 
 namespace DorteTor.Tests
 {
     /// <summary>
-    /// Model scanner, model browser and the sampler/scheduler pickers on a models tree made here.
+    /// Model scanner and model browser on a models tree made here; the pickers' and workflow
+    /// selectors' menus and saved choices.
     /// </summary>
     public class ModelsTests
     {
@@ -87,20 +96,47 @@ namespace DorteTor.Tests
         }
 
         [Fact]
-        public void SamplerAndSchedulerMenusPickTheOutput()
+        public void PickerMenusKeepTheStandardItemsAndPickTheOutput()
         {
             var doc = new GH_Document();
             var samplers = doc.AddObject(new Samplers());
             var schedulers = doc.AddObject(new Schedulers());
+            var presets = doc.AddObject(new IPAdapterPresetSelector());
+            var union = doc.AddObject(new ControlNetUnionTypeSelector());
             doc.NewSolution();
-            Assert.Equal(samplers.Out(1).Cast<string>(), samplers.MenuTexts());
-            Assert.Equal(schedulers.Out(1).Cast<string>(), schedulers.MenuTexts());
+            foreach (var picker in new GH_Component[] { samplers, schedulers, presets, union })
+            {
+                Assert.Equal(picker.Out(1).Cast<string>(), picker.MenuTexts());
+                Assert.Equal(new[] { "Preview", "Enable", "Help" }, GH_Document.BuildMenu(picker).Items.OfType<ToolStripMenuItem>().Where(i => i.Name == "host").Select(i => i.Text));
+            }
 
             samplers.Click("dpmpp_2m");
             schedulers.Click(schedulers.MenuTexts()[1]);
             Assert.Equal("dpmpp_2m", samplers.Out<string>(0));
             Assert.Equal(schedulers.MenuTexts()[1], schedulers.Out<string>(0));
-            Assert.True(GH_Document.BuildMenu(samplers).Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Checked).Text == "dpmpp_2m");
+            Assert.True(GH_Document.BuildMenu(samplers).Items.OfType<ToolStripMenuItem>().Single(i => i.Checked).Text == "dpmpp_2m");
+        }
+
+        [Theory]
+        [InlineData(typeof(ControlNetUnionTypeSelector))]
+        [InlineData(typeof(ControlNetPreprocessorSelector))]
+        [InlineData(typeof(IPAdapterPresetSelector))]
+        [InlineData(typeof(Samplers))]
+        [InlineData(typeof(Schedulers))]
+        [InlineData(typeof(TTIWorkflowSelector))]
+        [InlineData(typeof(ITIWorkflowSelector))]
+        [InlineData(typeof(ITVWorkflowSelector))]
+        [InlineData(typeof(IT3DWorkflowSelector))]
+        [InlineData(typeof(UpscalingWorkflowSelector))]
+        public void PickedEntryIsSavedWithTheDocument(Type type)
+        {
+            var doc = new GH_Document();
+            var picker = doc.AddObject((GH_Component)Activator.CreateInstance(type));
+            doc.NewSolution();
+            string first = picker.Out<string>(0);
+            picker.Click(picker.MenuTexts().Last());
+            Assert.NotEqual(first, picker.Out<string>(0));
+            Assert.Equal(picker.Out<string>(0), TestHost.Reloaded(doc, picker).Out<string>(0));
         }
     }
 }

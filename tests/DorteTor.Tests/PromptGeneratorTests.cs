@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -9,7 +10,6 @@ using DorteTor.PromptsGenerator.Compiler;
 using DorteTor.PromptsGenerator.Core;
 using DorteTor.PromptsGenerator.General.Components;
 using DorteTor.PromptsGenerator.Image.Components;
-using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Xunit;
 
@@ -26,17 +26,6 @@ namespace DorteTor.Tests
 
         private static List<string> Checked(GH_DocumentObject c)
             => GH_Document.BuildMenu(c).Items.OfType<ToolStripMenuItem>().Where(i => i.Checked).Select(i => i.Text).ToList();
-
-        private static T Reloaded<T>(GH_Document doc, T saved) where T : GH_Component
-        {
-            var chunk = new GH_Chunk();
-            saved.Write(chunk);
-            var copy = (T)Activator.CreateInstance(saved.GetType());
-            copy.Read(chunk);
-            doc.AddObject(copy);
-            doc.NewSolution();
-            return copy;
-        }
 
         [Fact]
         public void EveryPickListMenuPicksItsTokenAndSavesIt()
@@ -62,7 +51,7 @@ namespace DorteTor.Tests
                 var token = Tokens(pick, 1).Single();
                 Assert.Equal((category, values.Last(), 1.0, false), (token.Category, token.Value, token.Weight, token.Negative));
 
-                Assert.Equal(values.Last(), Reloaded(doc, pick).Out<string>(0));
+                Assert.Equal(values.Last(), TestHost.Reloaded(doc, pick).Out<string>(0));
             }
         }
 
@@ -122,7 +111,7 @@ namespace DorteTor.Tests
                 .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>().Where(i => i.Checked).Select(i => $"{m.Text}/{i.Text}"));
             Assert.Equal(new[] { "Video/Slow Interior Reveal" }, menu);
 
-            var copy = Reloaded(doc, preset);
+            var copy = TestHost.Reloaded(doc, preset);
             Assert.Equal("Slow Interior Reveal", copy.Out<string>(1));
             Assert.Equal(8, copy.Out(0).Count);
         }
@@ -144,7 +133,7 @@ namespace DorteTor.Tests
 
             negative.Click("No Text");
             Assert.Equal("people, human, person, crowd, pedestrians", Tokens(negative, 0).Single().Value);
-            Assert.Single(Reloaded(doc, negative).Out(0));
+            Assert.Single(TestHost.Reloaded(doc, negative).Out(0));
 
             negative.Click("Select All");
             Assert.Equal(16, negative.Out(0).Count);
@@ -252,7 +241,17 @@ namespace DorteTor.Tests
             doc.Wire(custom, 0, build, 0);
             doc.Wire(customNegative, 0, build, 0);
             doc.SetValue(build, 1, model);
-            doc.NewSolution();
+            // Built where the decimal separator is a comma: weights keep their point.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                doc.NewSolution();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             string positive = build.Out<string>(0);
             int at = 0;

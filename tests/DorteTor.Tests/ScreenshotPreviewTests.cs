@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using DorteTor.Components.Input;
 using DorteTor.Components.Output;
 using Grasshopper.GUI.Canvas;
@@ -90,6 +91,30 @@ namespace DorteTor.Tests
                 Assert.True(bounds.Contains(centre) && centre.Y > bounds.Top + 100);
                 Assert.Equal(color.ToArgb(), drawn.GetPixel((int)centre.X, (int)centre.Y).ToArgb());
             }
+        }
+
+        [Fact]
+        public void CanvasKeepsTheThumbnailsAspectAndOutlivesAFileThatFailsToDecode()
+        {
+            var color = Color.FromArgb(255, 200, 60, 30);
+            string dir = TestHost.TempDir();
+            var doc = new GH_Document();
+            var preview = doc.AddObject(new ImagePreview());
+            doc.Set(preview, "Image Path", TestHost.WritePng(dir, "wide.png", 400, 200, color));
+            doc.Set(preview, "Preview Width", 400);
+            doc.NewSolution();
+            Assert.Equal(new Size(400, 200), preview.GetPreviewImage().Size);
+            using (var drawn = new GH_Canvas().Draw(preview))
+            {
+                int x = (int)(preview.Attributes.Bounds.X + preview.Attributes.Bounds.Width / 2);
+                Assert.InRange(Enumerable.Range(0, drawn.Height).Count(y => drawn.GetPixel(x, y).ToArgb() == color.ToArgb()), 96, 100);
+            }
+
+            File.WriteAllText(Path.Combine(dir, "broken.png"), "not an image");
+            doc.Set(preview, "Image Path", Path.Combine(dir, "broken.png"));
+            doc.NewSolution();
+            Assert.StartsWith("Preview error: Failed to load image", preview.Out<string>(2));
+            Assert.Null(Record.Exception(() => new GH_Canvas().Draw(preview).Dispose()));
         }
 
         [Theory]

@@ -53,9 +53,21 @@ namespace DorteTor.Tests
         /// <summary>Clicks a context-menu item of a component and solves what it expired.</summary>
         public static void Click(this GH_DocumentObject obj, string text) => GH_Document.ClickMenuItem(obj, text);
 
-        /// <summary>The texts of a component's context menu items.</summary>
+        /// <summary>The texts of a component's own context menu items, without the host's standard ones.</summary>
         public static List<string> MenuTexts(this GH_DocumentObject obj)
-            => GH_Document.BuildMenu(obj).Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Select(i => i.Text).ToList();
+            => GH_Document.BuildMenu(obj).Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Where(i => i.Name != "host").Select(i => i.Text).ToList();
+
+        /// <summary>A copy of a component read back from what it wrote, as a saved and reopened document gives, solved.</summary>
+        public static T Reloaded<T>(GH_Document doc, T saved) where T : GH_Component
+        {
+            var chunk = new GH_IO.Serialization.GH_Chunk();
+            saved.Write(chunk);
+            var copy = (T)Activator.CreateInstance(saved.GetType());
+            copy.Read(chunk);
+            doc.AddObject(copy);
+            doc.NewSolution();
+            return copy;
+        }
 
         /// <summary>Sets an input by name or nickname.</summary>
         public static void Set(this GH_Document doc, GH_Component component, string input, params object[] values)

@@ -91,7 +91,8 @@ namespace DorteTor.Components.ComfyUILoader
                             UseShellExecute = true
                         };
 
-                        Process.Start(psi);
+                        // The launcher runs on; only this handle to it is released.
+                        Process.Start(psi)?.Dispose();
                         status = "ComfyUI launched successfully.";
                     }
                     catch (Exception ex)

@@ -14,8 +14,12 @@ namespace DorteTor.Components.ImageTo3D
 public class IT3DWorkflowSelector : GH_Component
 {
     /// <summary>
-    /// The selection lives only in this field and is not written to the document. It resets to this
-    /// default when the component is recreated.
+    /// Bold font of the menu headings, made once and shared by every menu opened.
+    /// </summary>
+    private static Font? headingFont;
+
+    /// <summary>
+    /// The selection, written to the document. A new component starts at this default.
     /// </summary>
     private string selectedWorkflow = "Hunyuan3D v2.1";
 
@@ -189,13 +193,28 @@ public class IT3DWorkflowSelector : GH_Component
         item.Enabled = false;
 
         item.Font =
-            new Font(
+            headingFont ??= new Font(
                 item.Font,
                 FontStyle.Bold);
 
         menu.Items.Add(item);
     }
 
+
+    /// <summary>
+    /// The chosen workflow is saved with the document and restored when it is reopened.
+    /// </summary>
+    public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+    {
+        writer.SetString("SelectedWorkflow", selectedWorkflow);
+        return base.Write(writer);
+    }
+
+    public override bool Read(GH_IO.Serialization.GH_IReader reader)
+    {
+        reader.TryGetString("SelectedWorkflow", ref selectedWorkflow);
+        return base.Read(reader);
+    }
 
     public override Guid ComponentGuid =>
         new Guid(

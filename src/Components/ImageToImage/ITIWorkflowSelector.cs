@@ -14,6 +14,11 @@ namespace DorteTor.Components.ImageToImage
     public class ITIWorkflowSelector : GH_Component
     {
         /// <summary>
+        /// Bold font of the menu headings, made once and shared by every menu opened.
+        /// </summary>
+        private static System.Drawing.Font? headingFont;
+
+        /// <summary>
         /// Current menu choice and the key into the switch in SolveInstance, so it must match one
         /// of the switch arms character for character.
         /// </summary>
@@ -151,7 +156,7 @@ namespace DorteTor.Components.ImageToImage
                 Menu_AppendSeparator(menu);
                 var heading = new System.Windows.Forms.ToolStripMenuItem(text);
                 heading.Enabled = false;
-                heading.Font = new System.Drawing.Font(heading.Font, System.Drawing.FontStyle.Bold);
+                heading.Font = headingFont ??= new System.Drawing.Font(heading.Font, System.Drawing.FontStyle.Bold);
                 menu.Items.Add(heading);
             }
 
@@ -193,6 +198,21 @@ namespace DorteTor.Components.ImageToImage
 
             AddHeading("IPAdapter");
             AddWorkflow("Render - IP Adapter");
+        }
+
+        /// <summary>
+        /// The chosen workflow is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetString("SelectedWorkflow", selectedWorkflow);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetString("SelectedWorkflow", ref selectedWorkflow);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new Guid("D0DE899E-C40F-41DE-AF63-BFB8670EF482");

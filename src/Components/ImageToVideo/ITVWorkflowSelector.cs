@@ -18,6 +18,7 @@ namespace DorteTor.Components.ImageToVideo
         //  Fields
         // ----------------------------------------------------------------
         private string selectedWorkflow = "LTX ITV";
+        private static System.Drawing.Font? headingFont;
 
         // ----------------------------------------------------------------
         //  Constructor
@@ -149,13 +150,28 @@ namespace DorteTor.Components.ImageToVideo
                 Enabled = false
             };
             // A new Font is built from the current one because Font is immutable and has no
-            // settable Bold flag.
-            label.Font = new System.Drawing.Font(label.Font, System.Drawing.FontStyle.Bold);
+            // settable Bold flag; it is built once and shared.
+            label.Font = headingFont ??= new System.Drawing.Font(label.Font, System.Drawing.FontStyle.Bold);
             menu.Items.Add(label);
         }
 
         // ----------------------------------------------------------------
         
+        /// <summary>
+        /// The chosen workflow is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetString("SelectedWorkflow", selectedWorkflow);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetString("SelectedWorkflow", ref selectedWorkflow);
+            return base.Read(reader);
+        }
+
         public override Guid ComponentGuid => new Guid("C3D4E5F6-A7B8-9012-C3D4-E5F6A7B89013");
         protected override System.Drawing.Bitmap Icon => DorteTor.Properties.Resources.ITVWorkflowSelector;
     }

@@ -112,9 +112,14 @@ namespace DorteTor.Components.Input
 
                 // Save the bitmap
                 string fullPath = Path.Combine(savePath, filename + ".png");
-                bitmap.Save(fullPath, ImageFormat.Png);
-                // Dispose is skipped if Save throws, leaving the bitmap to the finalizer.
-                bitmap.Dispose();
+                try
+                {
+                    bitmap.Save(fullPath, ImageFormat.Png);
+                }
+                finally
+                {
+                    bitmap.Dispose();
+                }
 
                 lastImagePath = fullPath;
                 lastSuccess = true;

@@ -14,7 +14,7 @@ namespace DorteTor.Components.Models
     public class ControlNetUnionTypeSelector : GH_Component
     {
         /// <summary>
-        /// Not written to the saved file, so every new instance starts at "auto".
+        /// Written to the saved file; every new instance starts at "auto".
         /// </summary>
         private int selectedIndex = 0;
         /// <summary>
@@ -52,6 +52,8 @@ namespace DorteTor.Components.Models
 
         public override bool AppendMenuItems(ToolStripDropDown menu)
         {
+            // The standard component items come first, then the choices.
+            base.AppendMenuItems(menu);
             foreach (var cnType in controlnetTypes)
             {
                 var item = new ToolStripMenuItem(cnType)
@@ -69,6 +71,21 @@ namespace DorteTor.Components.Models
                 menu.Items.Add(item);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The chosen index is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetInt32("SelectedIndex", selectedIndex);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetInt32("SelectedIndex", ref selectedIndex);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new("{637171F0-80CF-433D-BD5D-40F118B4ADA1}");

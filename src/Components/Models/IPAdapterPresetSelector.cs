@@ -14,7 +14,7 @@ namespace DorteTor.Components.Models
     public class IPAdapterPresetSelector : GH_Component
     {
         /// <summary>
-        /// Kept only in memory, so a reopened document always starts at the first preset.
+        /// Saved with the document; a new component starts at the first preset.
         /// </summary>
         private int selectedIndex = 0;
         /// <summary>
@@ -50,6 +50,8 @@ namespace DorteTor.Components.Models
 
         public override bool AppendMenuItems(ToolStripDropDown menu)
         {
+            // The standard component items come first, then the choices.
+            base.AppendMenuItems(menu);
             foreach (var preset in presets)
             {
                 var item = new ToolStripMenuItem(preset)
@@ -67,6 +69,21 @@ namespace DorteTor.Components.Models
                 menu.Items.Add(item);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The chosen index is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetInt32("SelectedIndex", selectedIndex);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetInt32("SelectedIndex", ref selectedIndex);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new("9DEB1E0B-3B48-4ACC-9DE6-091A118B79EF");

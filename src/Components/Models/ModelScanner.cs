@@ -288,16 +288,11 @@ namespace DorteTor.Components.Models
                     // If including subfolders, work out the folder of the file relative to the scanned folder
                     if (includeSubfolders)
                     {
-                        // The trailing separator makes Uri treat the folder as a directory.
-                        // Without it, the relative path would be computed from the parent folder.
-                        // Example: folder "C:\m", file "C:\m\sd\a.pt" gives relative URI
-                        // "sd/a.pt".
-                        var relativePath = new Uri(folderPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)
-                            .MakeRelativeUri(new Uri(file));
-                        // Uri escapes characters such as spaces (%20), so the text is unescaped
-                        // and slashes are turned back into OS separators. "sd/a.pt" becomes
-                        // relativeDir "sd", and a file at the top level gives an empty string.
-                        var relativeDir = Path.GetDirectoryName(Uri.UnescapeDataString(relativePath.ToString().Replace('/', Path.DirectorySeparatorChar)));
+                        // GetFiles returns each path under the folder path as given, so what
+                        // follows it is the relative path. Example: folder "C:\m", file
+                        // "C:\m\sd\a.pt" gives "sd\a.pt", so relativeDir "sd", and a file at
+                        // the top level gives an empty string.
+                        var relativeDir = Path.GetDirectoryName(file.Substring(folderPath.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
 
                         // Build a prefixed name when the file sits in a subfolder
                         if (!string.IsNullOrEmpty(relativeDir) && relativeDir != ".")

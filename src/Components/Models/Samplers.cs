@@ -96,6 +96,8 @@ namespace DorteTor.Components.Models
         /// </summary>
         public override bool AppendMenuItems(ToolStripDropDown menu)
         {
+            // The standard component items come first, then the choices.
+            base.AppendMenuItems(menu);
             foreach (string sampler in samplers)
             {
                 // IndexOf finds the right position only because every name in the list is unique.
@@ -109,6 +111,21 @@ namespace DorteTor.Components.Models
             }
             // Returning true tells Grasshopper the menu has content and should be shown.
             return true;
+        }
+
+        /// <summary>
+        /// The chosen index is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetInt32("SelectedIndex", selectedIndex);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetInt32("SelectedIndex", ref selectedIndex);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new Guid("BCB45EA3-F0C1-4F0C-BC71-A0B4AE687AF8");

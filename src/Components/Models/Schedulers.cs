@@ -63,6 +63,8 @@ namespace DorteTor.Components.Models
         /// </summary>
         public override bool AppendMenuItems(ToolStripDropDown menu)
         {
+            // The standard component items come first, then the choices.
+            base.AppendMenuItems(menu);
             foreach (string scheduler in schedulers)
             {
                 // IndexOf depends on the names being unique.
@@ -74,6 +76,21 @@ namespace DorteTor.Components.Models
                 menu.Items.Add(item);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The chosen index is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetInt32("SelectedIndex", selectedIndex);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetInt32("SelectedIndex", ref selectedIndex);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new Guid("6DC5B3B0-0189-4AC6-8B2F-3DBC14430EA7");

@@ -348,8 +348,9 @@ namespace DorteTor.Components.Output
             // straight into the document.
             RhinoApp.RunScript($"-_Import \"{path}\" _Enter", echo: false);
 
-            // Collect any new objects that appeared
-            foreach (var obj in doc.Objects)
+            // Collect any new objects that appeared; the table is copied first, because objects
+            // are deleted from it in the loop
+            foreach (var obj in doc.Objects.ToList())
             {
                 if (before.Contains(obj.Id)) continue;
 

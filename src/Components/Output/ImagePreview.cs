@@ -22,6 +22,10 @@ namespace DorteTor.Components.Output
         /// is true.
         /// </summary>
         private string currentImagePath = "";
+        /// <summary>
+        /// Format of the loaded file; the thumbnail itself is an in-memory bitmap.
+        /// </summary>
+        private System.Drawing.Imaging.ImageFormat? imageFormat;
         private bool disposed = false;
 
         public ImagePreview() : base("Image Preview", "Preview",
@@ -93,7 +97,7 @@ namespace DorteTor.Components.Output
                     var fileInfo = new FileInfo(imagePath);
                     string info = $"File: {Path.GetFileName(imagePath)}\n" +
                                   $"Size: {previewImage.Width}x{previewImage.Height}\n" +
-                                  $"Format: {previewImage.RawFormat}\n" +
+                                  $"Format: {imageFormat}\n" +
                                   $"File Size: {fileInfo.Length / 1024} KB\n" +
                                   $"Modified: {fileInfo.LastWriteTime}";
 
@@ -110,6 +114,8 @@ namespace DorteTor.Components.Output
             }
             catch (Exception ex)
             {
+                // The failed load left no thumbnail; the attributes drop the disposed one.
+                (Attributes as ImagePreviewAttributes)?.SetPreviewImage(previewImage);
                 DA.SetData(0, "Error: " + ex.Message);
                 DA.SetData(1, false);
                 DA.SetData(2, "Preview error: " + ex.Message);
@@ -136,6 +142,7 @@ namespace DorteTor.Components.Output
                     // that a Bitmap opened from a path keeps.
                     using (var originalImage = new Bitmap(imagePath))
                     {
+                        imageFormat = originalImage.RawFormat;
                         // Calculate thumbnail size maintaining aspect ratio
                         float aspectRatio = (float)originalImage.Width / originalImage.Height;
                         int thumbWidth, thumbHeight;
@@ -239,9 +246,9 @@ namespace DorteTor.Components.Output
             // Expand component bounds to accommodate image preview
             if (previewImage != null)
             {
-                // Grows the box by the thumbnail height capped at 200 plus a 10 pixel margin,
-                // matching the cap used in Render.
-                int imageHeight = Math.Min(previewImage.Height, 200);
+                // Grows the box by the thumbnail height, scaled down with its width so that neither
+                // exceeds 200, plus a 10 pixel margin, matching the size used in Render.
+                int imageHeight = (int)(previewImage.Height * Math.Min(1f, 200f / Math.Max(previewImage.Width, previewImage.Height)));
                 var bounds = Bounds;
                 bounds.Height += imageHeight + 10; // Add space for image
                 Bounds = bounds;
@@ -256,9 +263,10 @@ namespace DorteTor.Components.Output
             // is not painted once per channel.
             if (channel == Grasshopper.GUI.Canvas.GH_CanvasChannel.Objects && previewImage != null)
             {
-                // Calculate image position
-                int imageWidth = Math.Min(previewImage.Width, 200);
-                int imageHeight = Math.Min(previewImage.Height, 200);
+                // Calculate image size, scaled down to fit 200 by 200 keeping the aspect ratio, and position
+                float scale = Math.Min(1f, 200f / Math.Max(previewImage.Width, previewImage.Height));
+                int imageWidth = (int)(previewImage.Width * scale);
+                int imageHeight = (int)(previewImage.Height * scale);
 
                 // Centered horizontally and placed 5 pixels above the bottom edge, inside the
                 // space Layout added.

@@ -9,6 +9,11 @@ namespace DorteTor.Components.TextToImage
     public class TTIWorkflowSelector : GH_Component
     {
         /// <summary>
+        /// Bold font of the menu headings, made once and shared by every menu opened.
+        /// </summary>
+        private static Font? headingFont;
+
+        /// <summary>
         /// The key must equal a case in SolveInstance and a menu entry below. A name found in only
         /// one of those places either throws or cannot be selected.
         /// </summary>
@@ -132,9 +137,24 @@ namespace DorteTor.Components.TextToImage
                 {
                     Enabled = false
                 };
-                r.Font = new Font(r.Font, FontStyle.Bold);
+                r.Font = headingFont ??= new Font(r.Font, FontStyle.Bold);
                 menu.Items.Add(r);
             }
+        }
+
+        /// <summary>
+        /// The chosen workflow is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetString("SelectedWorkflow", selectedWorkflow);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetString("SelectedWorkflow", ref selectedWorkflow);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid =>

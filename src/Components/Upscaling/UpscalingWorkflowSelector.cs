@@ -12,8 +12,12 @@ namespace DorteTor.Components.Upscaling
     public class UpscalingWorkflowSelector : GH_Component
     {
         /// <summary>
-        /// Held only in memory, so the choice falls back to this default when the component is
-        /// recreated.
+        /// Bold font of the menu headings, made once and shared by every menu opened.
+        /// </summary>
+        private static System.Drawing.Font? headingFont;
+
+        /// <summary>
+        /// Written to the document; a new component starts at this default.
         /// </summary>
         private string selectedWorkflow = "Render Upscale";
 
@@ -82,7 +86,7 @@ namespace DorteTor.Components.Upscaling
                 {
                     Enabled = false
                 };
-                header.Font = new System.Drawing.Font(header.Font, System.Drawing.FontStyle.Bold);
+                header.Font = headingFont ??= new System.Drawing.Font(header.Font, System.Drawing.FontStyle.Bold);
                 menu.Items.Add(header);
             }
 
@@ -90,6 +94,21 @@ namespace DorteTor.Components.Upscaling
             Menu_AppendItem(menu, "Just Upscale", (s, e) => { selectedWorkflow = "Just Upscale"; ExpireSolution(true); }, true, selectedWorkflow == "Just Upscale");
             Menu_AppendItem(menu, "SEEDVR2 Simple", (s, e) => { selectedWorkflow = "SEEDVR2 Simple"; ExpireSolution(true); }, true, selectedWorkflow == "SEEDVR2 Simple");
             Menu_AppendItem(menu, "SEEDVR2 4K", (s, e) => { selectedWorkflow = "SEEDVR2 4K"; ExpireSolution(true); }, true, selectedWorkflow == "SEEDVR2 4K");
+        }
+
+        /// <summary>
+        /// The chosen workflow is saved with the document and restored when it is reopened.
+        /// </summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetString("SelectedWorkflow", selectedWorkflow);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetString("SelectedWorkflow", ref selectedWorkflow);
+            return base.Read(reader);
         }
 
         public override Guid ComponentGuid => new Guid("33E19A17-1A33-42BC-BCE3-FC29AA804A14");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using DorteTor.PromptsGenerator.Core;
 
@@ -45,7 +46,7 @@ namespace DorteTor.PromptsGenerator.Compiler
                 return token.Value;
 
             // SD1.5 uses the classic parenthesis weighting format: (keyword:1.50)
-            return "(" + token.Value + ":" + token.Weight.ToString("0.00") + ")";
+            return "(" + token.Value + ":" + token.Weight.ToString("0.00", CultureInfo.InvariantCulture) + ")";
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorteTor.PromptsGenerator.Core;
@@ -41,7 +42,7 @@ namespace DorteTor.PromptsGenerator.Compiler
             if (token.Weight == 1.0)
                 return token.Value;
 
-            return $"({token.Value}:{token.Weight:0.00})";
+            return FormattableString.Invariant($"({token.Value}:{token.Weight:0.00})");
         }
     }
 }
