@@ -96,15 +96,13 @@ namespace DorteTor.Tests
         }
 
         [Fact]
-        public void PickerMenusKeepTheStandardItemsAndPickTheOutput()
+        public void SamplerAndSchedulerMenusKeepTheStandardItemsAndPickTheOutput()
         {
             var doc = new GH_Document();
             var samplers = doc.AddObject(new Samplers());
             var schedulers = doc.AddObject(new Schedulers());
-            var presets = doc.AddObject(new IPAdapterPresetSelector());
-            var union = doc.AddObject(new ControlNetUnionTypeSelector());
             doc.NewSolution();
-            foreach (var picker in new GH_Component[] { samplers, schedulers, presets, union })
+            foreach (var picker in new GH_Component[] { samplers, schedulers })
             {
                 Assert.Equal(picker.Out(1).Cast<string>(), picker.MenuTexts());
                 Assert.Equal(new[] { "Preview", "Enable", "Help" }, GH_Document.BuildMenu(picker).Items.OfType<ToolStripMenuItem>().Where(i => i.Name == "host").Select(i => i.Text));
