@@ -221,8 +221,8 @@ namespace DorteTor.Components.Output
             if (binLen < 0 || (long)binStart + binLen > data.Length)
                 throw new Exception("Not a valid GLB file (BIN chunk length out of range)");
 
-            using var doc2 = JsonDocument.Parse(json);
-            var root = doc2.RootElement;
+            using var gltf = JsonDocument.Parse(json);
+            var root = gltf.RootElement;
 
             // Missing top-level arrays yield an empty list, which the caller reports as a warning
             // rather than an error.
