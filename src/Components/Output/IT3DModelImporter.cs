@@ -273,7 +273,7 @@ namespace DorteTor.Components.Output
                     if (!prim.TryGetProperty("indices", out var idxAccIdx)) continue;
 
                     var idxAcc = accessors[idxAccIdx.GetInt32()];
-                    int fCount = idxAcc.GetProperty("count").GetInt32(); // total index values
+                    int indexCount = idxAcc.GetProperty("count").GetInt32();
                     var idxBv = bufferViews[idxAcc.GetProperty("bufferView").GetInt32()];
 
                     int idxOffset = (idxBv.TryGetProperty("byteOffset", out var idxbvo) ? idxbvo.GetInt32() : 0)
@@ -283,12 +283,12 @@ namespace DorteTor.Components.Output
                     // 5125 is 32-bit, 5123 is 16-bit, and any other value reads as 1 byte.
                     int bytesPerIndex = componentType == 5125 ? 4 : componentType == 5123 ? 2 : 1;
 
-                    if (!FitsInChunk(idxOffset, fCount, bytesPerIndex, bytesPerIndex, binLen))
+                    if (!FitsInChunk(idxOffset, indexCount, bytesPerIndex, bytesPerIndex, binLen))
                         throw new Exception("Index accessor exceeds the BIN chunk");
 
                     // Indices are read as triangle triples; a trailing one or two leftover values
                     // are ignored.
-                    for (int i = 0; i + 2 < fCount; i += 3)
+                    for (int i = 0; i + 2 < indexCount; i += 3)
                     {
                         int off = binStart + idxOffset + i * bytesPerIndex;
                         int a = ReadIndex(data, off, componentType);
