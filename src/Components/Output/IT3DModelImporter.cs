@@ -248,11 +248,11 @@ namespace DorteTor.Components.Output
                     int vCount = posAcc.GetProperty("count").GetInt32();
                     var posBv = bufferViews[posAcc.GetProperty("bufferView").GetInt32()];
 
-                    int posOffset = (posBv.TryGetProperty("byteOffset", out var bvo) ? bvo.GetInt32() : 0)
-                                  + (posAcc.TryGetProperty("byteOffset", out var ao) ? ao.GetInt32() : 0);
+                    int posOffset = (posBv.TryGetProperty("byteOffset", out var posViewOffset) ? posViewOffset.GetInt32() : 0)
+                                  + (posAcc.TryGetProperty("byteOffset", out var posAccessorOffset) ? posAccessorOffset.GetInt32() : 0);
                     // Without byteStride the positions are taken as tightly packed three-float
                     // vectors, 12 bytes each.
-                    int posStride = posBv.TryGetProperty("byteStride", out var bs) ? bs.GetInt32() : 12;
+                    int posStride = posBv.TryGetProperty("byteStride", out var posByteStride) ? posByteStride.GetInt32() : 12;
 
                     // The last vertex must fit: offset + (count - 1) * stride + 12 must not exceed
                     // binLen.
@@ -276,8 +276,8 @@ namespace DorteTor.Components.Output
                     int indexCount = idxAcc.GetProperty("count").GetInt32();
                     var idxBv = bufferViews[idxAcc.GetProperty("bufferView").GetInt32()];
 
-                    int idxOffset = (idxBv.TryGetProperty("byteOffset", out var idxbvo) ? idxbvo.GetInt32() : 0)
-                                  + (idxAcc.TryGetProperty("byteOffset", out var idxao) ? idxao.GetInt32() : 0);
+                    int idxOffset = (idxBv.TryGetProperty("byteOffset", out var idxViewOffset) ? idxViewOffset.GetInt32() : 0)
+                                  + (idxAcc.TryGetProperty("byteOffset", out var idxAccessorOffset) ? idxAccessorOffset.GetInt32() : 0);
 
                     int componentType = idxAcc.GetProperty("componentType").GetInt32();
                     // 5125 is 32-bit, 5123 is 16-bit, and any other value reads as 1 byte.
