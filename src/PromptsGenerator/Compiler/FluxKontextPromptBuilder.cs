@@ -59,7 +59,7 @@ namespace DorteTor.PromptsGenerator.Compiler
             }
 
             sb.Append("Avoid distortion, warped geometry, altered composition, duplicate elements, inconsistent materials, broken perspective, or unrealistic structural modifications. ");
-            sb.Append("The scene emphasizes architectural storytelling, contextual realism, atmospheric integration, material consistency, and believable spatial relationships.");
+            sb.Append(PromptDefaults.FluxKontextSuffix);
 
             return sb.ToString().Trim();
         }

@@ -253,7 +253,7 @@ namespace DorteTor.PromptsGenerator.Compiler
                 "Ensure all modifications integrate naturally into the existing image without affecting unrelated regions. ");
 
             sb.Append(
-                "Preserve realistic architectural proportions and material consistency.");
+                PromptDefaults.QwenSuffix);
 
             // Trim removes the trailing space left by sentences that end in ". ".
             return sb.ToString().Trim();
