@@ -26,14 +26,14 @@ namespace DorteTor.PromptsGenerator.Compiler
             // the first-arriving token wins.
             string style = GetValue(tokens, "Style");
             if(!string.IsNullOrWhiteSpace(style)) {
-                sb.Append($"Apply ");
+                sb.Append("Apply ");
                 sb.Append(style.ToLower());
                 sb.Append(" style while preserving all architectural details and maintaining realistic texture behavior. ");
             }
 
             string mats = JoinCategory(tokens, "Material");
             if(!string.IsNullOrWhiteSpace(mats)) {
-                sb.Append($"Maintain realistic ");
+                sb.Append("Maintain realistic ");
                 sb.Append(mats.ToLower());
                 sb.Append(" material definition with physically believable surface response and texture continuity. ");
             }
