@@ -76,7 +76,7 @@ namespace DorteTor.PromptsGenerator.General.Components
         {
             // New inputs copy the base inputs' settings, list access and optional, so an
             // unconnected added input does not block solving.
-            var param = new Param_GenericObject
+            return new Param_GenericObject
             {
                 Name        = "Tokens",
                 NickName    = "T",
@@ -84,7 +84,6 @@ namespace DorteTor.PromptsGenerator.General.Components
                 Access      = GH_ParamAccess.list,
                 Optional    = true
             };
-            return param;
         }
 
         public bool DestroyParameter(GH_ParameterSide side, int index) => true;
