@@ -55,8 +55,8 @@ namespace DorteTor.PromptsGenerator.Compiler
             foreach(var obj in inputs) {
                 // Only PromptTokenGoo items are used; plain strings on this generic input are not
                 // cast to tokens and are silently dropped.
-                if(obj is PromptTokenGoo g && g.Value != null)
-                    tokens.Add(g.Value);
+                if(obj is PromptTokenGoo goo && goo.Value != null)
+                    tokens.Add(goo.Value);
             }
 
             if(tokens.Count == 0) {
