@@ -252,8 +252,7 @@ namespace DorteTor.PromptsGenerator.Compiler
             sb.Append(
                 "Ensure all modifications integrate naturally into the existing image without affecting unrelated regions. ");
 
-            sb.Append(
-                PromptDefaults.QwenSuffix);
+            sb.Append(PromptDefaults.QwenSuffix);
 
             // Trim removes the trailing space left by sentences that end in ". ".
             return sb.ToString().Trim();

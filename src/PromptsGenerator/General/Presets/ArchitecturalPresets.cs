@@ -58,8 +58,6 @@ namespace DorteTor.PromptsGenerator.General.Presets
                     };
 
                 case "Luxury Villa":
-                    // BuildingType and Subject are categories with no dropdown component in the
-                    // image components, so their values exist only in presets.
                     return new List<PromptToken>
                     {
                         T("Subject",      "Architectural Exterior"),
