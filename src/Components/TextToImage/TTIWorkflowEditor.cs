@@ -45,7 +45,7 @@ namespace DorteTor.Components.TextToImage
         /// Normalizes a name for loose comparison: lowercase, with underscores and spaces dropped.
         /// Null becomes an empty string, so "Seed_Value" and "seed value" both become "seedvalue".
         /// </summary>
-        private static string N(string s) =>
+        private static string Normalize(string s) =>
             s?.ToLower().Replace("_", "").Replace(" ", "") ?? "";
 
         /// <summary>
@@ -54,9 +54,9 @@ namespace DorteTor.Components.TextToImage
         /// input.
         /// </summary>
         private static bool Match(string param, string input) =>
-            N(param) == N(input) ||
-            N(input).Contains(N(param)) ||
-            N(param).Contains(N(input));
+            Normalize(param) == Normalize(input) ||
+            Normalize(input).Contains(Normalize(param)) ||
+            Normalize(param).Contains(Normalize(input));
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
