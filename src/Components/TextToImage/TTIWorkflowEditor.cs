@@ -89,9 +89,9 @@ namespace DorteTor.Components.TextToImage
                 var changedParameters = new List<string>();
 
                 // Lists the node by its title, or by its class_type when the title is blank.
-                void RecordChange(string da, string @do, string inputName, JsonElement value) 
+                void RecordChange(string title, string classType, string inputName, JsonElement value) 
                 {
-                    var what = string.IsNullOrWhiteSpace(da) ? @do : da;
+                    var what = string.IsNullOrWhiteSpace(title) ? classType : title;
                     changedParameters.Add($"{what} : {inputName} = {value}");
                 }
 
