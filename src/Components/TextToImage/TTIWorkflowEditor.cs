@@ -113,7 +113,7 @@ namespace DorteTor.Components.TextToImage
 
                     // Title checks are case-insensitive but otherwise exact, so "Load Image " with
                     // a trailing space matches none of the equality cases.
-                    var t = title.ToLower();
+                    var titleLower = title.ToLower();
                     // A mutable copy of the inputs. Apply replaces values here, and the node is
                     // rebuilt from this copy afterward.
                     var dict = inputsElement.EnumerateObject().ToDictionary(p => p.Name, p => p.Value);
@@ -136,7 +136,7 @@ namespace DorteTor.Components.TextToImage
                         case "CheckpointLoaderSimple":
                             // Nodes titled with "refiner" take the separate refiner checkpoint, so
                             // a base and refiner pair in one workflow can load different models.
-                            if (t.Contains("refiner"))
+                            if (titleLower.Contains("refiner"))
                             {
                                 Apply("checkpoint_refiner", "ckpt_name");
                             }
@@ -197,12 +197,12 @@ namespace DorteTor.Components.TextToImage
                             // Only nodes titled "base" or "refiner" take the seed and the step
                             // split. For example, refiner_start_step 20 ends the base pass at step
                             // 20 and starts the refiner at step 20.
-                            if (t.Contains("base"))
+                            if (titleLower.Contains("base"))
                             {
                                 Apply("seed", "noise_seed");
                                 Apply("refiner_start_step", "end_at_step");
                             }
-                            else if (t.Contains("refiner"))
+                            else if (titleLower.Contains("refiner"))
                             {
                                 Apply("refiner_start_step", "start_at_step");
                             }
@@ -241,17 +241,17 @@ namespace DorteTor.Components.TextToImage
                         case "PrimitiveInt":
                             // Width and height may come from primitive nodes whose title is
                             // exactly "width" or "height".
-                            if (t == "width") Apply("width", "value");
-                            else if (t == "height") Apply("height", "value");
+                            if (titleLower == "width") Apply("width", "value");
+                            else if (titleLower == "height") Apply("height", "value");
                             break;
 
                         // ---------------- PROMPTS ----------------
                         case "PrimitiveStringMultiline":
                             // The title tells positive from negative: anything containing "prompt"
                             // counts as positive unless it also contains "neg".
-                            if (t.Contains("prompt") && !t.Contains("neg"))
+                            if (titleLower.Contains("prompt") && !titleLower.Contains("neg"))
                                 Apply("positive_prompt", "value");
-                            else if (t.Contains("prompt") && t.Contains("neg"))
+                            else if (titleLower.Contains("prompt") && titleLower.Contains("neg"))
                                 Apply("negative_prompt", "value");
                             break;
 
@@ -274,7 +274,7 @@ namespace DorteTor.Components.TextToImage
 
                         // ---------------- DEFAULT ----------------
                         default:
-                            if (t.Contains("prompt") && !t.Contains("neg"))
+                            if (titleLower.Contains("prompt") && !titleLower.Contains("neg"))
                             {
                                 // Both input names are tried because text nodes differ. Whichever
                                 // one is missing is added with the same value.
@@ -282,16 +282,16 @@ namespace DorteTor.Components.TextToImage
                                 Apply("positive_prompt", "prompt");
                         
                             }
-                            else if (t.Contains("prompt") && t.Contains("neg"))
+                            else if (titleLower.Contains("prompt") && titleLower.Contains("neg"))
                             {
                                 Apply("negative_prompt", "text");
                                 Apply("negative_prompt", "prompt");
                             }
-                            else if (t == "load image")
+                            else if (titleLower == "load image")
                             {
                                 Apply("input_image", "image");
                             }
-                            else if (t == "load image 2")
+                            else if (titleLower == "load image 2")
                             {
                                 // Reference_image takes priority over input_image_2 when both are
                                 // supplied.
@@ -300,27 +300,27 @@ namespace DorteTor.Components.TextToImage
                                 else
                                     Apply("input_image_2", "image");
                             }
-                            else if (t == "load controlnet model")
+                            else if (titleLower == "load controlnet model")
                             {
                                 Apply("controlnet_model", "control_net_name");
                             }
-                            else if (t == "load controlnet model 2")
+                            else if (titleLower == "load controlnet model 2")
                             {
                                 Apply("controlnet_model_2", "control_net_name");
                             }
-                            else if (t == "apply controlnet")
+                            else if (titleLower == "apply controlnet")
                             {
                                 Apply("controlnet_strength", "strength");
                             }
-                            else if (t == "apply controlnet 2")
+                            else if (titleLower == "apply controlnet 2")
                             {
                                 Apply("controlnet_strength_2", "strength");
                             }
-                            else if (t == "aio aux preprocessor")
+                            else if (titleLower == "aio aux preprocessor")
                             {
                                 Apply("controlnet_preprocessor", "preprocessor");
                             }
-                            else if (t == "aio aux preprocessor 2")
+                            else if (titleLower == "aio aux preprocessor 2")
                             {
                                 Apply("controlnet_preprocessor_2", "preprocessor");
                             }
