@@ -133,12 +133,12 @@ namespace DorteTor.Components.TextToImage
             {
                 Menu_AppendSeparator(menu);
                 // A disabled bold item acts as a group heading that cannot be clicked.
-                var r = new WinForms.ToolStripMenuItem(text)
+                var heading = new WinForms.ToolStripMenuItem(text)
                 {
                     Enabled = false
                 };
-                r.Font = headingFont ??= new Font(r.Font, FontStyle.Bold);
-                menu.Items.Add(r);
+                heading.Font = headingFont ??= new Font(heading.Font, FontStyle.Bold);
+                menu.Items.Add(heading);
             }
         }
 
