@@ -118,9 +118,9 @@ namespace DorteTor.Components.Upscaling
                 var debug = new List<string>();
                 var changedParameters = new List<string>();
 
-                void RecordChange(string nodeTitle, string ov, string inputName, JsonElement value)
+                void RecordChange(string nodeTitle, string classType, string inputName, JsonElement value)
                 {
-                    var nodeSig = string.IsNullOrWhiteSpace(nodeTitle) ? ov : nodeTitle;
+                    var nodeSig = string.IsNullOrWhiteSpace(nodeTitle) ? classType : nodeTitle;
                     changedParameters.Add($"{nodeSig} : {inputName} = {value}");
                 }
 
