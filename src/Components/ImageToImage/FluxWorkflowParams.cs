@@ -54,12 +54,12 @@ namespace DorteTor.Components.ImageToImage
         {
             var preset = new Dictionary<string, object>();
 
-            // "canny" holds the preprocessor name from input 14, whatever preprocessor is chosen,
-            // and "cndend" holds the ControlNet end percent.
+            // "cnPre" holds the preprocessor name from input 14, whatever preprocessor is chosen,
+            // and "cnEnd" holds the ControlNet end percent.
             string positive = "", checkpoint = "", lora = "", input = "", output = "",
-                   sampler = "", scheduler = "", cn = "", canny = "", ctyp = "";
+                   sampler = "", scheduler = "", cn = "", cnPre = "", cnType = "";
             double loraStr = 0.6, loraClip = 0.6, cfg = 1.0,
-                   guidance = 3.5, cnStr = 0.7,cndend=0.8;
+                   guidance = 3.5, cnStr = 0.7,cnEnd=0.8;
             int seed = -1, steps = 35;
 
             // GetData indices must follow the registration order above. Inserting an input shifts
@@ -78,10 +78,10 @@ namespace DorteTor.Components.ImageToImage
             DA.GetData(11, ref scheduler);
             DA.GetData(12, ref guidance);
             DA.GetData(13, ref cn);
-            DA.GetData(14, ref canny);
+            DA.GetData(14, ref cnPre);
             DA.GetData(15, ref cnStr);
-            DA.GetData(16, ref ctyp);
-            DA.GetData(17, ref cndend);
+            DA.GetData(16, ref cnType);
+            DA.GetData(17, ref cnEnd);
 
             if (!string.IsNullOrWhiteSpace(positive)) preset["positive_prompt"] = positive;
             if (!string.IsNullOrWhiteSpace(checkpoint)) preset["checkpoint"] = checkpoint;
@@ -109,12 +109,12 @@ namespace DorteTor.Components.ImageToImage
             {
                 preset["controlnet_model"] = cn;
                 preset["controlnet_strength"] = cnStr;
-                preset["controlnet_union_type"] = ctyp;
-                preset["controlnet_end_percent"] = cndend;
+                preset["controlnet_union_type"] = cnType;
+                preset["controlnet_end_percent"] = cnEnd;
             }
             // The preprocessor is written independently of the model. It can appear in the JSON
             // without "controlnet_model".
-            if (!string.IsNullOrWhiteSpace(canny)) preset["controlnet_preprocessor"] = canny;
+            if (!string.IsNullOrWhiteSpace(cnPre)) preset["controlnet_preprocessor"] = cnPre;
 
             DA.SetData(0, JsonSerializer.Serialize(preset, new JsonSerializerOptions
             {
