@@ -77,7 +77,7 @@ namespace DorteTor.Components.ImageToImage
             // failed GetData keeps them.
             string positive = "", negative = "", checkpoint = "", input = "", referenceImage = "", output = "";
             string sampler = "", scheduler = "", ipPreset = "";
-            string cn = "", canny = "", cn2 = "", canny2 = "";
+            string cn = "", cnPre = "", cn2 = "", cnPre2 = "";
             double cfg = 8.0, cnStr = 1.0, cnStr2 = 1.0, denoise = 1.0;
             int seed = -1, steps = 20;
 
@@ -95,10 +95,10 @@ namespace DorteTor.Components.ImageToImage
             DA.GetData(10, ref scheduler);
             DA.GetData(11, ref ipPreset);
             DA.GetData(12, ref cn);
-            DA.GetData(13, ref canny);
+            DA.GetData(13, ref cnPre);
             DA.GetData(14, ref cnStr);
             DA.GetData(15, ref cn2);
-            DA.GetData(16, ref canny2);
+            DA.GetData(16, ref cnPre2);
             DA.GetData(17, ref cnStr2);
             DA.GetData(18, ref denoise);
 
@@ -129,14 +129,14 @@ namespace DorteTor.Components.ImageToImage
             }
             // Preprocessors are keyed separately from their models and are emitted even when the
             // matching model is blank.
-            if (!string.IsNullOrWhiteSpace(canny)) preset["controlnet_preprocessor"] = canny;
+            if (!string.IsNullOrWhiteSpace(cnPre)) preset["controlnet_preprocessor"] = cnPre;
             // The second ControlNet uses the same keys with a "_2" suffix.
             if (!string.IsNullOrWhiteSpace(cn2))
             {
                 preset["controlnet_model_2"] = cn2;
                 preset["controlnet_strength_2"] = cnStr2;
             }
-            if (!string.IsNullOrWhiteSpace(canny2)) preset["controlnet_preprocessor_2"] = canny2;
+            if (!string.IsNullOrWhiteSpace(cnPre2)) preset["controlnet_preprocessor_2"] = cnPre2;
 
             DA.SetData(0, JsonSerializer.Serialize(preset, new JsonSerializerOptions
             {
