@@ -102,7 +102,6 @@ namespace DorteTor.Components.ImageToImage
             string sampler         = "";
             string scheduler       = "";
             bool   enable4StepLora = false;
-            string jsonParams      = "";
 
             // Global overrides
             string unetModel   = "";
@@ -158,8 +157,7 @@ namespace DorteTor.Components.ImageToImage
 
             // Object values are serialised by their runtime type, so ints, doubles and bools stay
             // JSON numbers and booleans. Key order follows insertion order.
-            jsonParams = JsonSerializer.Serialize(dict, new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, jsonParams);
+            DA.SetData(0, JsonSerializer.Serialize(dict, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         public override Guid ComponentGuid => new Guid("44E34F2E-EB25-43AE-8644-B4069B6A85DB");
