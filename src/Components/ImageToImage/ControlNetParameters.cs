@@ -146,8 +146,7 @@ namespace DorteTor.Components.ImageToImage
                 paramDict["controlnet_preprocessor"] = cnPreprocessor;
 
 
-            string jsonOutput = JsonSerializer.Serialize(paramDict, new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, jsonOutput);
+            DA.SetData(0, JsonSerializer.Serialize(paramDict, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         /// <summary>

@@ -163,8 +163,7 @@ namespace DorteTor.Components.ImageToImage
                 paramDict["controlnet_preprocessor_2"] = cnPreprocessor2;
 
 
-            string jsonOutput = JsonSerializer.Serialize(paramDict, new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, jsonOutput);
+            DA.SetData(0, JsonSerializer.Serialize(paramDict, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         /// <summary>

@@ -152,9 +152,8 @@ namespace DorteTor.Components.ImageToImage
             if (!string.IsNullOrWhiteSpace(clipModel)) paramDict["clip_model"] = clipModel;
             if (!string.IsNullOrWhiteSpace(vaeModel)) paramDict["vae_model"] = vaeModel;
 
-            string jsonOutput = JsonSerializer.Serialize(paramDict,
-                                  new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, jsonOutput);
+            DA.SetData(0, JsonSerializer.Serialize(paramDict,
+                                  new JsonSerializerOptions { WriteIndented = true }));
         }
 
         /// <summary>

@@ -94,8 +94,7 @@ namespace DorteTor.Components.Upscaling
 
             // Keys are written in insertion order, so the output follows the order of the
             // assignments above.
-            var json = JsonSerializer.Serialize(parameters, new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, json);
+            DA.SetData(0, JsonSerializer.Serialize(parameters, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         public override Guid ComponentGuid => new Guid("9C0D1E2F-3A4B-5678-2390-123456789D09");

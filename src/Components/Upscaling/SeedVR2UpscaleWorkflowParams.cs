@@ -72,8 +72,7 @@ namespace DorteTor.Components.Upscaling
             // Written without any check against resolution; a value of 0 is emitted as 0.
             parameters["seedvr2_max_resolution"] = maxRes;
 
-            var json = JsonSerializer.Serialize(parameters, new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, json);
+            DA.SetData(0, JsonSerializer.Serialize(parameters, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         public override Guid ComponentGuid => new Guid("0D1E2F3A-4B5C-6789-3401-234567890E10");

@@ -57,8 +57,7 @@ namespace DorteTor.Components.Upscaling
             // filename.
             if (!string.IsNullOrWhiteSpace(upModel)) parameters["upscale_model"] = upModel;
 
-            var json = JsonSerializer.Serialize(parameters, new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, json);
+            DA.SetData(0, JsonSerializer.Serialize(parameters, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         public override Guid ComponentGuid => new Guid("8B9C0D1E-2F3A-4567-1289-012345678C08");
