@@ -62,7 +62,7 @@ namespace DorteTor.Components.ImageToImage
         {
             // Optional text entries are only added when they hold non-whitespace text, so the
             // consumer can tell "not set" apart from an empty string.
-            var preset = new Dictionary<string, object>();
+            var parameters = new Dictionary<string, object>();
 
             // These initial values match the registered defaults. If GetData fails on an input,
             // the local keeps this value.
@@ -90,33 +90,33 @@ namespace DorteTor.Components.ImageToImage
 
             // Blank prompt, image and output entries are left out of the JSON entirely rather than
             // sent as empty strings.
-            if (!string.IsNullOrWhiteSpace(positive)) preset["positive_prompt"] = positive;
-            if (!string.IsNullOrWhiteSpace(inputImage)) preset["input_image"] = inputImage;
-            if (!string.IsNullOrWhiteSpace(outputPath)) preset["output_path"] = outputPath;
+            if (!string.IsNullOrWhiteSpace(positive)) parameters["positive_prompt"] = positive;
+            if (!string.IsNullOrWhiteSpace(inputImage)) parameters["input_image"] = inputImage;
+            if (!string.IsNullOrWhiteSpace(outputPath)) parameters["output_path"] = outputPath;
             // Numeric and sampler values are always written, even when they still hold their
             // defaults. A blank sampler or scheduler is sent as an empty string.
-            preset["width"] = width;
-            preset["height"] = height;
+            parameters["width"] = width;
+            parameters["height"] = height;
             // -1 asks for a random seed. It is replaced here with a non-negative value from
             // Random.Shared.Next(), so the JSON always carries a concrete seed and every solve
             // with -1 produces a new one. Other negative values pass through unchanged.
-            preset["seed"] = seed == -1 ? Random.Shared.Next() : seed;
-            preset["steps"] = steps;
-            preset["cfg_scale"] = cfg;
-            preset["sampler"] = sampler;
-            preset["scheduler"] = scheduler;
-            preset["flux_guidance"] = guidance;
+            parameters["seed"] = seed == -1 ? Random.Shared.Next() : seed;
+            parameters["steps"] = steps;
+            parameters["cfg_scale"] = cfg;
+            parameters["sampler"] = sampler;
+            parameters["scheduler"] = scheduler;
+            parameters["flux_guidance"] = guidance;
 
             // Model overrides are only written when given. A missing key keeps the model the
             // workflow already uses.
-            if (!string.IsNullOrWhiteSpace(unetModel)) preset["unet_model"] = unetModel;
+            if (!string.IsNullOrWhiteSpace(unetModel)) parameters["unet_model"] = unetModel;
             // The first CLIP filename is stored under "clip_model", without a "_1" suffix, while
             // the second one uses "clip_model_2".
-            if (!string.IsNullOrWhiteSpace(clipModel1)) preset["clip_model"] = clipModel1;
-            if (!string.IsNullOrWhiteSpace(clipModel2)) preset["clip_model_2"] = clipModel2;
-            if (!string.IsNullOrWhiteSpace(vaeModel)) preset["vae_model"] = vaeModel;
+            if (!string.IsNullOrWhiteSpace(clipModel1)) parameters["clip_model"] = clipModel1;
+            if (!string.IsNullOrWhiteSpace(clipModel2)) parameters["clip_model_2"] = clipModel2;
+            if (!string.IsNullOrWhiteSpace(vaeModel)) parameters["vae_model"] = vaeModel;
 
-            DA.SetData(0, JsonSerializer.Serialize(preset, new JsonSerializerOptions
+            DA.SetData(0, JsonSerializer.Serialize(parameters, new JsonSerializerOptions
             {
                 WriteIndented = true
             }));

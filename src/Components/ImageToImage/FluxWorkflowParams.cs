@@ -52,7 +52,7 @@ namespace DorteTor.Components.ImageToImage
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var preset = new Dictionary<string, object>();
+            var parameters = new Dictionary<string, object>();
 
             // "cnPre" holds the preprocessor name from input 14, whatever preprocessor is chosen,
             // and "cnEnd" holds the ControlNet end percent.
@@ -83,40 +83,40 @@ namespace DorteTor.Components.ImageToImage
             DA.GetData(16, ref cnType);
             DA.GetData(17, ref cnEnd);
 
-            if (!string.IsNullOrWhiteSpace(positive)) preset["positive_prompt"] = positive;
-            if (!string.IsNullOrWhiteSpace(checkpoint)) preset["checkpoint"] = checkpoint;
+            if (!string.IsNullOrWhiteSpace(positive)) parameters["positive_prompt"] = positive;
+            if (!string.IsNullOrWhiteSpace(checkpoint)) parameters["checkpoint"] = checkpoint;
             // LoRA strengths are only sent together with a LoRA filename. Without one, both
             // strength values are dropped, even when they were set.
             if (!string.IsNullOrWhiteSpace(lora))
             {
-                preset["lora"] = lora;
-                preset["lora_strength"] = loraStr;
-                preset["lora_strength_clip"] = loraClip;
+                parameters["lora"] = lora;
+                parameters["lora_strength"] = loraStr;
+                parameters["lora_strength_clip"] = loraClip;
             }
-            if (!string.IsNullOrWhiteSpace(input)) preset["input_image"] = input;
-            if (!string.IsNullOrWhiteSpace(output)) preset["output_path"] = output;
+            if (!string.IsNullOrWhiteSpace(input)) parameters["input_image"] = input;
+            if (!string.IsNullOrWhiteSpace(output)) parameters["output_path"] = output;
             // -1 is turned into a concrete random non-negative seed on each solve. Any other
             // value, including other negatives, is passed through unchanged.
-            preset["seed"] = seed == -1 ? Random.Shared.Next() : seed;
-            preset["steps"] = steps;
-            preset["cfg_scale"] = cfg;
-            preset["sampler"] = sampler;
-            preset["scheduler"] = scheduler;
-            preset["flux_guidance"] = guidance;
+            parameters["seed"] = seed == -1 ? Random.Shared.Next() : seed;
+            parameters["steps"] = steps;
+            parameters["cfg_scale"] = cfg;
+            parameters["sampler"] = sampler;
+            parameters["scheduler"] = scheduler;
+            parameters["flux_guidance"] = guidance;
             // The union type and end percent are grouped with the model, so they are only emitted
             // when a ControlNet model is named.
             if (!string.IsNullOrWhiteSpace(cn))
             {
-                preset["controlnet_model"] = cn;
-                preset["controlnet_strength"] = cnStr;
-                preset["controlnet_union_type"] = cnType;
-                preset["controlnet_end_percent"] = cnEnd;
+                parameters["controlnet_model"] = cn;
+                parameters["controlnet_strength"] = cnStr;
+                parameters["controlnet_union_type"] = cnType;
+                parameters["controlnet_end_percent"] = cnEnd;
             }
             // The preprocessor is written independently of the model. It can appear in the JSON
             // without "controlnet_model".
-            if (!string.IsNullOrWhiteSpace(cnPre)) preset["controlnet_preprocessor"] = cnPre;
+            if (!string.IsNullOrWhiteSpace(cnPre)) parameters["controlnet_preprocessor"] = cnPre;
 
-            DA.SetData(0, JsonSerializer.Serialize(preset, new JsonSerializerOptions
+            DA.SetData(0, JsonSerializer.Serialize(parameters, new JsonSerializerOptions
             {
                 WriteIndented = true
             }));

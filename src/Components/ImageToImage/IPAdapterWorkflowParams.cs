@@ -71,7 +71,7 @@ namespace DorteTor.Components.ImageToImage
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var preset = new Dictionary<string, object>();
+            var parameters = new Dictionary<string, object>();
 
             // Defaults mirror the registered ones (CFG 8, steps 20, strengths and denoise 1). A
             // failed GetData keeps them.
@@ -102,43 +102,43 @@ namespace DorteTor.Components.ImageToImage
             DA.GetData(17, ref cnStr2);
             DA.GetData(18, ref denoise);
 
-            if (!string.IsNullOrWhiteSpace(positive)) preset["positive_prompt"] = positive;
-            if (!string.IsNullOrWhiteSpace(negative)) preset["negative_prompt"] = negative;
-            if (!string.IsNullOrWhiteSpace(checkpoint)) preset["checkpoint"] = checkpoint;
-            if (!string.IsNullOrWhiteSpace(input)) preset["input_image"] = input;
+            if (!string.IsNullOrWhiteSpace(positive)) parameters["positive_prompt"] = positive;
+            if (!string.IsNullOrWhiteSpace(negative)) parameters["negative_prompt"] = negative;
+            if (!string.IsNullOrWhiteSpace(checkpoint)) parameters["checkpoint"] = checkpoint;
+            if (!string.IsNullOrWhiteSpace(input)) parameters["input_image"] = input;
             // The keys "Reference_image" and "IP_adapter_preset" start with a capital letter,
             // unlike the other keys. A consumer must match this exact casing.
-            if (!string.IsNullOrWhiteSpace(referenceImage)) preset["Reference_image"] = referenceImage;
-            if (!string.IsNullOrWhiteSpace(output)) preset["output_path"] = output;
+            if (!string.IsNullOrWhiteSpace(referenceImage)) parameters["Reference_image"] = referenceImage;
+            if (!string.IsNullOrWhiteSpace(output)) parameters["output_path"] = output;
             // -1 becomes a fresh random non-negative seed on each solve.
-            preset["seed"] = seed == -1 ? Random.Shared.Next() : seed;
-            preset["steps"] = steps;
-            preset["cfg_scale"] = cfg;
-            preset["sampler"] = sampler;
-            preset["scheduler"] = scheduler;
+            parameters["seed"] = seed == -1 ? Random.Shared.Next() : seed;
+            parameters["steps"] = steps;
+            parameters["cfg_scale"] = cfg;
+            parameters["sampler"] = sampler;
+            parameters["scheduler"] = scheduler;
             // Denoise is always written, with 1.0 when left unset.
-            preset["denoise"] = denoise;
+            parameters["denoise"] = denoise;
             // When the preset input is left unconnected, the default "PLUS (high strength)" is
             // sent. Only a blank string leaves the key out.
-            if (!string.IsNullOrWhiteSpace(ipPreset)) preset["IP_adapter_preset"] = ipPreset;
+            if (!string.IsNullOrWhiteSpace(ipPreset)) parameters["IP_adapter_preset"] = ipPreset;
             // Each ControlNet's strength is only sent when its model filename is given.
             if (!string.IsNullOrWhiteSpace(cn))
             {
-                preset["controlnet_model"] = cn;
-                preset["controlnet_strength"] = cnStr;
+                parameters["controlnet_model"] = cn;
+                parameters["controlnet_strength"] = cnStr;
             }
             // Preprocessors are keyed separately from their models and are emitted even when the
             // matching model is blank.
-            if (!string.IsNullOrWhiteSpace(cnPre)) preset["controlnet_preprocessor"] = cnPre;
+            if (!string.IsNullOrWhiteSpace(cnPre)) parameters["controlnet_preprocessor"] = cnPre;
             // The second ControlNet uses the same keys with a "_2" suffix.
             if (!string.IsNullOrWhiteSpace(cn2))
             {
-                preset["controlnet_model_2"] = cn2;
-                preset["controlnet_strength_2"] = cnStr2;
+                parameters["controlnet_model_2"] = cn2;
+                parameters["controlnet_strength_2"] = cnStr2;
             }
-            if (!string.IsNullOrWhiteSpace(cnPre2)) preset["controlnet_preprocessor_2"] = cnPre2;
+            if (!string.IsNullOrWhiteSpace(cnPre2)) parameters["controlnet_preprocessor_2"] = cnPre2;
 
-            DA.SetData(0, JsonSerializer.Serialize(preset, new JsonSerializerOptions
+            DA.SetData(0, JsonSerializer.Serialize(parameters, new JsonSerializerOptions
             {
                 WriteIndented = true
             }));
