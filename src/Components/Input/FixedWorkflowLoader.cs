@@ -36,7 +36,7 @@ namespace DorteTor.Components.Input
         /// Normalizes a key for loose comparison: lower-cases and drops underscores and spaces, so
         /// "Control_Net Name" becomes "controlnetname"; null becomes "".
         /// </summary>
-        private string N(string s) =>
+        private string Normalize(string s) =>
             s?.ToLower().Replace("_", "").Replace(" ", "") ?? "";
 
         /// <summary>
@@ -45,10 +45,10 @@ namespace DorteTor.Components.Input
         /// </summary>
         private bool Match(string a, string b)
         {
-            var A = N(a); var B = N(b);
+            var normalizedA = Normalize(a); var normalizedB = Normalize(b);
             // An empty key normalizes to "" and is contained in every string, so it would match
             // every input.
-            return A == B || A.Contains(B) || B.Contains(A);
+            return normalizedA == normalizedB || normalizedA.Contains(normalizedB) || normalizedB.Contains(normalizedA);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
