@@ -65,7 +65,7 @@ namespace DorteTor.Components.Input
 
             string pos = "", neg = "", ckpt = "", lora = "", img1 = "", img2 = "", outPath = "";
             string sampler = "", scheduler = "";
-            string cn = "", cnPre = "", cnModel2 = "", cnPre2 = "";
+            string cnModel = "", cnPre = "", cnModel2 = "", cnPre2 = "";
 
             // Defaults match the registered input defaults, so an unconnected optional input
             // yields the same value either way.
@@ -89,7 +89,7 @@ namespace DorteTor.Components.Input
             DA.GetData(13, ref sampler);
             DA.GetData(14, ref scheduler);
 
-            DA.GetData(15, ref cn);
+            DA.GetData(15, ref cnModel);
             DA.GetData(16, ref cnPre);
             DA.GetData(17, ref cnStr);
 
@@ -130,9 +130,9 @@ namespace DorteTor.Components.Input
 
             // Preprocessor and strength are tied to the model name; a preprocessor alone, without
             // a model, is not emitted.
-            if (!string.IsNullOrWhiteSpace(cn))
+            if (!string.IsNullOrWhiteSpace(cnModel))
             {
-                data["controlnet_model"] = cn;
+                data["controlnet_model"] = cnModel;
                 data["controlnet_preprocessor"] = cnPre;
                 data["controlnet_strength"] = cnStr;
             }
