@@ -236,8 +236,8 @@ namespace DorteTor.Components.ImageToVideo
                     string inputName,
                     JsonElement value)
                 {
-                    string title2 = string.IsNullOrWhiteSpace(title) ? classType : title;
-                    string msg = $"{title2} : {inputName} = {value}";
+                    string label = string.IsNullOrWhiteSpace(title) ? classType : title;
+                    string msg = $"{label} : {inputName} = {value}";
                     changed.Add(msg);
                     debug.Add(msg);
                 }
