@@ -1144,8 +1144,7 @@ namespace DorteTor.Components.ImageToVideo
         {
             get
             {
-                var iconBitmap = DorteTor.Properties.Resources.ITVWorkflowEditor;
-                return iconBitmap;
+                return DorteTor.Properties.Resources.ITVWorkflowEditor;
             }
         }
     }
