@@ -285,7 +285,7 @@ public class IT3DWorkflowEditor : GH_Component
                 string title=Title(node);
                 // The normalized title drives the role checks below. For example "Negative Prompt"
                 // becomes "negativeprompt", which contains "neg".
-                string n=Normalize(title);
+                string normalizedTitle=Normalize(title);
 
                 var inputs=Inputs(node);
 
@@ -331,7 +331,7 @@ public class IT3DWorkflowEditor : GH_Component
                     // Polarity comes only from the node title. An untitled encoder counts as
                     // positive and receives the positive prompt.
                     bool neg=
-                        n.Contains("neg");
+                        normalizedTitle.Contains("neg");
 
                     foreach(var p in parameters)
                     {
@@ -388,7 +388,7 @@ public class IT3DWorkflowEditor : GH_Component
                     // A title containing "refiner" marks this node as the second stage of a split
                     // sampling run.
                     bool refiner=
-                        n.Contains("refiner");
+                        normalizedTitle.Contains("refiner");
 
                     foreach(var p in parameters)
                     {
