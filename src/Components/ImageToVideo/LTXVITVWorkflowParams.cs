@@ -234,7 +234,7 @@ namespace DorteTor.Components.ImageToVideo
             int height  = 720;
             int length  = 121;
             double fps  = 25.0;
-            int frameR  = 25;
+            int frameRate = 25;
 
             // GetData leaves the local unchanged when an optional input has no data, so these
             // initial values must match the registered defaults.
@@ -242,7 +242,7 @@ namespace DorteTor.Components.ImageToVideo
             DA.GetData(5, ref height);
             DA.GetData(6, ref length);
             DA.GetData(7, ref fps);
-            DA.GetData(8, ref frameR);
+            DA.GetData(8, ref frameRate);
 
             // Numeric values are always written, even when they equal the defaults, because there
             // is no empty state to detect.
@@ -250,7 +250,7 @@ namespace DorteTor.Components.ImageToVideo
             param["height"]     = height;
             param["length"]     = length;
             param["fps"]        = fps;
-            param["frame_rate"] = frameR;
+            param["frame_rate"] = frameRate;
 
             // ---- sampler ----
             int seed       = -1;
