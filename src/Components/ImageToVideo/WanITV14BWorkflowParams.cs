@@ -214,13 +214,13 @@ namespace DorteTor.Components.ImageToVideo
             int steps   = 20;
             double cfg  = 3.5;
             double shift = 5.0;
-            bool use4s   = false;
+            bool use4StepLora = false;
 
             DA.GetData(8,  ref seed);
             DA.GetData(9,  ref steps);
             DA.GetData(10, ref cfg);
             DA.GetData(11, ref shift);
-            DA.GetData(12, ref use4s);
+            DA.GetData(12, ref use4StepLora);
 
             // -1 becomes a new random seed on every solve, so results do not repeat unless a fixed
             // seed is given.
@@ -230,7 +230,7 @@ namespace DorteTor.Components.ImageToVideo
             param["wan_sampling_shift"] = shift;
             // Steps and CFG are still sent when this is true. The input description says the
             // workflow switches to 4 steps and CFG 1 in that mode.
-            param["wan_enable_4step_lora"] = use4s;
+            param["wan_enable_4step_lora"] = use4StepLora;
 
             // ---- model overrides ----
             string unetLN  = "";  // Low-Noise UNet
