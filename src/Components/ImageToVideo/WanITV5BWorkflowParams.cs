@@ -246,9 +246,8 @@ namespace DorteTor.Components.ImageToVideo
 
             // Values stay boxed as object, so ints serialise as JSON integers and doubles as JSON
             // numbers.
-            string jsonOutput = JsonSerializer.Serialize(paramDict,
-                new JsonSerializerOptions { WriteIndented = true });
-            DA.SetData(0, jsonOutput);
+            DA.SetData(0, JsonSerializer.Serialize(paramDict,
+                new JsonSerializerOptions { WriteIndented = true }));
         }
 
         /// <summary>
